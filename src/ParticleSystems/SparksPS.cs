@@ -1,0 +1,76 @@
+using UnityEngine;
+
+namespace BelbeVo.ParticleSystems
+{
+    /// <summary>
+    /// A spark trail system that shares the trail material manager with the ribbons.
+    /// </summary>
+    internal class SparksPS : AbstractTrailsParticleSystem
+    {
+        [SerializeField]
+        private TrailParticleMaterialManager.Settings materialSettings;
+        public TrailParticleMaterialManager.Settings MaterialSettings
+        {
+            get => materialSettings;
+            set {
+                // The tracker compares values, so an equal assignment does not rebuild masks or
+                // drivers.
+                if (!_settingsTracker.TrySetValue(ref materialSettings, value)) return;
+                ApplyMaterialSettings(value);
+            }
+        }
+
+        [SerializeField] private HsbTransform hsbTransform = HsbTransform.Identity;
+        public HsbTransform HsbTransform
+        {
+            get => hsbTransform;
+            set {
+                if (hsbTransform.Equals(value)) return;
+                hsbTransform = value;
+
+                ApplyHsbTransform(value);
+            }
+        }
+
+        private void ApplyMaterialSettings(TrailParticleMaterialManager.Settings value)
+        {
+            _materialManager.ApplySettings(value);
+
+            // The base distortion flag and drivers are kept in step with the material type and
+            // mask settings.
+            SetDistortionEnabled(value.materialType == Rendering.MaterialType.Distortion);
+            SetDrivers(value.maskSettings.drivers);
+
+            MarkMaterialPropertiesDirty();
+        }
+
+        private void ApplyHsbTransform(HsbTransform value)
+        {
+            _materialManager.ApplyHsbTransform(value);
+            MarkMaterialPropertiesDirty();
+        }
+
+        public override void ApplyTweaks(in TweaksConfig value)
+        {
+            base.ApplyTweaks(in value);
+            // The base class receives tweaks on every call. A material refresh happens only when
+            // the distortion tweak changed.
+            if (!_materialManager.ApplyTweaks(in value)) return;
+            MarkMaterialPropertiesDirty();
+        }
+
+        protected override void UpdateMaterialProperties(Material materialInstance)
+        {
+            // The base properties are written first, and the trail-specific ones are applied after
+            // them.
+            base.UpdateMaterialProperties(materialInstance);
+            
+            _materialManager.SetMaterialProperties(materialInstance);
+        }
+
+        private readonly EqualityTracker<TrailParticleMaterialManager.Settings> _settingsTracker
+            = new EqualityTracker<TrailParticleMaterialManager.Settings>(default);
+
+        private readonly TrailParticleMaterialManager _materialManager = new TrailParticleMaterialManager();
+    }
+}

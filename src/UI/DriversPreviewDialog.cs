@@ -1,0 +1,68 @@
+using BeatSaberMarkupLanguage.Attributes;
+using JetBrains.Annotations;
+using BelbeVo._9_Resources;
+using BelbeVo.UI.Dialogs;
+using UnityEngine;
+
+namespace BelbeVo.UI
+{
+    /// <summary>
+    /// Modal holding four driver sliders and a spawn driver slider, all bound to shared editor
+    /// state.
+    /// </summary>
+    public class DriversPreviewDialog : AbstractSolvarenDialog<object>
+    {
+        [UIValue("DriverASlider"), UsedImplicitly]
+        private SliderField _driverASlider = null!;
+        [UIValue("DriverBSlider"), UsedImplicitly]
+        private SliderField _driverBSlider = null!;
+        [UIValue("DriverCSlider"), UsedImplicitly]
+        private SliderField _driverCSlider = null!;
+        [UIValue("DriverDSlider"), UsedImplicitly]
+        private SliderField _driverDSlider = null!;
+        [UIValue("SpawnDriverSlider"), UsedImplicitly]
+        private SliderField _spawnDriverSlider = null!;
+
+        /// <summary>
+        /// Created in Awake so the sliders exist before the dialog markup binds the UIValue fields.
+        /// </summary>
+        private void Awake()
+        {
+            _driverASlider = Instantiate<SliderField>(transform);
+            _driverBSlider = Instantiate<SliderField>(transform);
+            _driverCSlider = Instantiate<SliderField>(transform);
+            _driverDSlider = Instantiate<SliderField>(transform);
+            _spawnDriverSlider = Instantiate<SliderField>(transform);
+        }
+
+        protected override void OnInitialize()
+        {
+            base.OnInitialize();
+
+            _driverASlider.SetMaterial(BundleLoader.Materials.normalizedSliderMaterial);
+            _driverBSlider.SetMaterial(BundleLoader.Materials.normalizedSliderMaterial);
+            _driverCSlider.SetMaterial(BundleLoader.Materials.normalizedSliderMaterial);
+            _driverDSlider.SetMaterial(BundleLoader.Materials.normalizedSliderMaterial);
+            _spawnDriverSlider.SetMaterial(BundleLoader.Materials.normalizedSliderMaterial);
+
+            _driverASlider.SetContext(EditorState.DriverAContext);
+            _driverBSlider.SetContext(EditorState.DriverBContext);
+            _driverCSlider.SetContext(EditorState.DriverCContext);
+            _driverDSlider.SetContext(EditorState.DriverDContext);
+            _spawnDriverSlider.SetContext(EditorState.SpawnDriverContext);
+        }
+        protected override void OnResume()
+        {
+            // Every resume sets the flag again; only CloseOnClick clears it, so closing the dialog
+            // any other way leaves it set.
+            EditorState.DriversPreviewActive.SetValue(true, this);
+        }
+
+        [UIAction("CloseOnClick"), UsedImplicitly]
+        private void CloseOnClick()
+        {
+            EditorState.DriversPreviewActive.SetValue(false, this);
+            Close();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using BelbeVo.Shared;
+
+namespace BelbeVo._4_Modules.SolvarenErrorModule
+{
+    /// <summary>
+    /// Does nothing at runtime; there is nothing to render.
+    /// </summary>
+    internal class ErrorModuleManager : AbstractModuleManager<ErrorModuleConfig>
+    {
+    }
+}
