@@ -122,7 +122,7 @@ public static class MainPluginConfig
 
     private static GlobalConfig DeserializeGlobalConfigOrEmpty(JObject source, string key)
     {
-        if (source.GetValue(key) is JObject json) return json.ToObject<GlobalConfig>();
+        if (source.GetValue(key) is JObject json) return json.ToObject<GlobalConfig>(ConfigUtils.DefaultSerializer);
 
         Plugin.Error("Unable to deserialize global config!");
         return new GlobalConfig();
@@ -130,7 +130,7 @@ public static class MainPluginConfig
 
     private static EditorConfig DeserializeEditorConfigOrEmpty(JObject source, string key)
     {
-        if (source.GetValue(key) is JObject json) return json.ToObject<EditorConfig>();
+        if (source.GetValue(key) is JObject json) return json.ToObject<EditorConfig>(ConfigUtils.DefaultSerializer);
 
         Plugin.Error("Unable to deserialize editor config!");
         return new EditorConfig();

@@ -84,7 +84,7 @@ namespace BelbeVo
 
         public static ModuleGroupConfig Deserialize(JObject source)
         {
-            return source.ToObject<ModuleGroupConfig>();
+            return source.ToObject<ModuleGroupConfig>(ConfigUtils.DefaultSerializer);
         }
         
         #endregion

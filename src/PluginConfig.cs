@@ -1,4 +1,3 @@
-using ColorPicker.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -23,7 +22,7 @@ namespace BelbeVo
             try
             {
                 var root = JObject.Parse(File.ReadAllText(Plugin.PreferencesConfigPath));
-                Instance = root.ToObject<PluginConfig>();
+                Instance = root.ToObject<PluginConfig>(ConfigUtils.DefaultSerializer);
             }
             catch (Exception e)
             {

@@ -1,5 +1,4 @@
 using System;
-using ColorPicker.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -76,6 +76,18 @@ namespace BelbeVo.Storages
         }
 
         /// <summary>
+        /// Dispatches on the format's Version key; an unknown version throws.
+        /// </summary>
+        private static IModuleGroupPreset DeserializePreset(JObject jObject)
+        {
+            var version = jObject.GetValue("Version")?.Value<int>();
+            if (version != ModuleGroupPresetV1.Version)
+                throw new Exception("Unsupported preset version: " + version);
+
+            return ModuleGroupPresetV1.Deserialize(jObject);
+        }
+
+        /// <summary>
         /// File.Delete does not throw for a file that is already gone, so this still returns true.
         /// Other errors are returned as the reason.
         /// </summary>

@@ -1,0 +1,11 @@
+namespace BelbeVo.UI
+{
+    public class ColorTransformInputContext : InputContext<ColorControllerSettings>
+    {
+        public ColorTransformInputContext()
+        {}
+
+        public ColorTransformInputContext(ColorControllerSettings initialValue) : base(initialValue)
+        {}
+    }
+}
