@@ -34,6 +34,7 @@ namespace BelbeVo
             RunStartupDuty(InitializeStorages);
             RunStartupDuty(PluginConfig.Load);
             RunStartupDuty(MainPluginConfig.Initialize);
+            RunStartupDuty(EditorState.Initialize);
             RunStartupDuty(HarmonyHelper.ApplyPatches);
         }
 
