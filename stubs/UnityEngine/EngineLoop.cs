@@ -144,6 +144,7 @@ namespace UnityEngine
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         private object _waitingFor;
         private float _resumeTime;
+        private int _yieldFrame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -169,7 +170,7 @@ namespace UnityEngine
                 case CustomYieldInstruction custom:
                     return kind == WaitKind.NextFrame && !custom.keepWaiting;
                 default:
-                    return kind == WaitKind.NextFrame;
+                    return kind == WaitKind.NextFrame && Time.frameCount > _yieldFrame;
             }
         }
 
@@ -204,6 +205,7 @@ namespace UnityEngine
                 }
 
                 _waitingFor = routine.Current;
+                _yieldFrame = Time.frameCount;
                 if (_waitingFor is IEnumerator nested)
                 {
                     _stack.Push(nested);
