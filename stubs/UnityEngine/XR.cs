@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.XR's input devices: the host's part plugs in controllers with named features
-// and sets their values; nothing is read from real hardware.
+// Stand-in for UnityEngine.XR's input devices and display: the host's part plugs in controllers with
+// named features and sets their values, and makes the headset's display; nothing is read from real
+// hardware.
 using System;
 using System.Collections.Generic;
 
@@ -98,6 +99,25 @@ namespace UnityEngine.XR
         {
             if (Controllers.TryGetValue(node, out var controller)) controller.Connected = false;
             Controllers.Remove(node);
+        }
+    }
+
+    /// <summary>
+    /// A headset's display. Stand-in only: the host's part makes it with the headset's refresh rate.
+    /// </summary>
+    public class XRDisplaySubsystem
+    {
+        private readonly float _refreshRate;
+
+        public XRDisplaySubsystem(float refreshRate)
+        {
+            _refreshRate = refreshRate;
+        }
+
+        public bool TryGetDisplayRefreshRate(out float refreshRate)
+        {
+            refreshRate = _refreshRate;
+            return true;
         }
     }
 
