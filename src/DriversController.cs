@@ -126,7 +126,7 @@ namespace BelbeVo
 
         /// <summary>
         /// Gameplay values are static and shared by all sabers; ResetGameplayDrivers restores their
-        /// starting values, with energy at 0.5.
+        /// starting values, with energy at 0.5 and the multiplier at 1.
         /// </summary>
         public static float SongTime;
         public static float ScorePercentage;
@@ -147,7 +147,7 @@ namespace BelbeVo
             ScorePercentage = 0;
             Combo = 0;
             Misses = 0;
-            Multiplier = 0;
+            Multiplier = 1;
             Energy = 0.5f;
             LeftSaberCutCounter.ResetCPS();
             LeftSaberCutCounter.ResetScore();

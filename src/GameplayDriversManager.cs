@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using BelbeVo.Tracking;
 using UnityEngine;
 using Zenject;
 

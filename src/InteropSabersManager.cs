@@ -121,44 +121,9 @@ internal class InteropSabersManager : MonoBehaviour
                 continue;
             }
 
-            ApplyVisibility(child, visibilitySettings);
+            child.ApplyVisibilitySettings(visibilitySettings);
             ApplySmoothing(child);
         }
-    }
-
-    private static void ApplyVisibility(GameObject gameObject, VisibilitySettings visibilitySettings)
-    {
-        // The default layer means the stock blades keep their normal visibility, so nothing is
-        // changed.
-        if (visibilitySettings.UsesDefaultLayer())
-        {
-            return;
-        }
-
-        // Hiding is done three ways at once (zero scale, disabled renderers, disabled trail
-        // renderers) since a trail renderer lives outside the blade renderers and would still
-        // draw.
-        if (!visibilitySettings.IsObjectActive())
-        {
-            gameObject.transform.localScale = Vector3.zero;
-
-            foreach (var renderer in gameObject.GetComponentsInChildren<Renderer>())
-            {
-                renderer.enabled = false;
-            }
-
-            var trails = gameObject.GetComponentsInChildren<SaberTrail>();
-
-            foreach (var trail in trails)
-            {
-                var trailRenderer = trail.GetField<SaberTrailRenderer, SaberTrail>("_trailRenderer");
-                trailRenderer.enabled = false;
-            }
-
-            return;
-        }
-
-        VisibilityUtils.SetLayerRecursively(gameObject.transform, visibilitySettings.GetVisibilityLayer());
     }
 
     private static void ApplySmoothing(GameObject gameObject)
@@ -441,7 +406,7 @@ internal class InteropSabersManager : MonoBehaviour
         var gameObject = trickSaberModel;
         var visibilitySettings = PluginConfig.Instance.VanillaVisibilityOV.Value;
 
-        ApplyVisibility(gameObject, visibilitySettings);
+        gameObject.ApplyVisibilitySettings(visibilitySettings);
 
         if (originalSaberModel == _sfLeft)
         {

@@ -6,9 +6,8 @@ namespace BelbeVo {
     class OnAppInstaller : Installer<OnAppInstaller> {
         public override void InstallBindings() {
             IVRPlatformHelper vrPlatformHelper = Container.TryResolve<IVRPlatformHelper>();
-            // The flag is true only when the platform SDK is OpenVR. TryResolve can return null,
-            // and the flag reads from the result directly.
-            PluginState.InFPFC.SetValue(vrPlatformHelper.vrPlatformSDK == VRPlatformSDK.OpenVR, this);
+            // No platform helper, or one with an unknown SDK, means no headset: the game runs in FPFC.
+            PluginState.InFPFC.SetValue(vrPlatformHelper == null || vrPlatformHelper.vrPlatformSDK == VRPlatformSDK.Unknown, this);
 
             Container.Bind<FramerateManager>().FromNewComponentOnNewGameObject().AsSingle().NonLazy();
             Container.Bind<SolvarenInputManager>().FromNewComponentOnNewGameObject().AsSingle().NonLazy();
