@@ -1,25 +1,149 @@
 // The start: plays the host's part. It points the game's UserData folder at a folder (the first
-// argument, or ./UserData), loads BelbeVo.dll the way the mod loader does, runs a few frames and quits.
+// argument, or ./UserData; a main config with one preset group per hand is written there when it has
+// none), loads BelbeVo.dll the way the mod loader does, starts the game's app on a headset, plays one
+// level and quits. The log goes to the console.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using BelbeVo;
 using IPA.Loader;
 using IPA.Utilities;
 using UnityEngine;
+using UnityEngine.XR;
+using Zenject;
+using Object = UnityEngine.Object;
 
 internal static class Program
 {
     private static int Main(string[] args)
     {
         UnityGame.UserDataPath = Path.GetFullPath(args.Length > 0 ? args[0] : "UserData");
-        Directory.CreateDirectory(UnityGame.UserDataPath);
         Console.WriteLine("UserData: " + UnityGame.UserDataPath);
+        var mainConfig = Path.Combine(UnityGame.UserDataPath, "BelbeVo", "MainConfig.json");
+        Directory.CreateDirectory(Path.GetDirectoryName(mainConfig));
+        if (!File.Exists(mainConfig)) File.WriteAllText(mainConfig, @"{""Global"": {}, ""Editor"": {}, ""LeftSaber"": [{}], ""RightSaber"": [{}]}");
 
         var plugin = PluginLoader.Start(Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BelbeVo.dll")));
-        EngineLoop.RunFrames(3);
+
+        // The app starts on a 120 Hz headset with two controllers; the mod's postfix on PCAppInit adds
+        // its frame-rate and input managers, and the input manager lists the controllers' features
+        // after its first second.
+        XRSubsystemHelper.CurrentDisplaySubsystem = new XRDisplaySubsystem(120f);
+        foreach (var hand in new[] { XRNode.LeftHand, XRNode.RightHand })
+        {
+            var controller = InputDevices.Connect(hand);
+            controller.Values["Trigger"] = 0f;
+            controller.Values["PrimaryButton"] = false;
+            controller.Values["Primary2DAxis"] = Vector2.zero;
+        }
+        var app = RunContext<PCAppInit>("AppCoreSceneContext", null, init => init.vrPlatformSDK = VRPlatformSDK.OpenVR);
+        Object.DontDestroyOnLoad(app);
+        EngineLoop.RunFrames(100);
+        Console.WriteLine($"App: {Children(app)}; in FPFC: {PluginState.InFPFC.Value}, target FPS: {PluginState.TargetFps.Value}");
+
+        // The menu and the mod's tab come here.
+
+        PlayLevel(app);
+
         plugin.Exit();
 
         Console.WriteLine(EngineLoop.Exceptions.Count == 0 ? "Done." : $"Done with {EngineLoop.Exceptions.Count} exception(s).");
         return EngineLoop.Exceptions.Count == 0 ? 0 : 1;
+    }
+
+    /// <summary>
+    /// Three notes: one cut by each saber and one missed, with the score, combo, energy and
+    /// multiplier changes the game would make, and a recolour of the left saber half-way through.
+    /// </summary>
+    private static void PlayLevel(SceneContext app)
+    {
+        EngineLoop.LoadScene("GameCore");
+        var level = RunContext<GameplayCoreInstaller>("GameplayCoreSceneContext", app);
+        var sabers = level.Container.Resolve<SaberManager>();
+        var notes = level.Container.Resolve<BeatmapObjectManager>();
+        var score = level.Container.Resolve<ScoreController>();
+        var combo = level.Container.Resolve<ComboController>();
+        var energy = level.Container.Resolve<GameEnergyCounter>();
+        var audio = level.Container.Resolve<IAudioTimeSource>();
+        sabers.leftSaber.transform.localPosition = new Vector3(-0.3f, 1f, 0f);
+        sabers.rightSaber.transform.localPosition = new Vector3(0.3f, 1f, 0f);
+        EngineLoop.RunFrames(5);
+        Console.WriteLine($"Level: {Children(level)}");
+        foreach (var saber in new[] { sabers.leftSaber, sabers.rightSaber })
+        {
+            var groups = saber.GetComponentInChildren<ZenroRexController>().GetComponentsInChildren<ModuleGroupController>().Length;
+            var stockBlade = saber.GetComponentInChildren<SaberModelController>().GetComponentInChildren<Renderer>();
+            Console.WriteLine($"{saber.name}: {groups} preset group(s) on the mod's saber, stock blade {(stockBlade.enabled ? "shown" : "hidden")}");
+        }
+
+        var cuts = 0;
+        void Cut(NoteController note, Saber saber)
+        {
+            for (var i = 0; i <= 10; i++)
+            {
+                saber.transform.localRotation = Quaternion.Euler(-60f + 12f * i, 0f, 0f);
+                EngineLoop.RunFrame();
+            }
+            var cutInfo = new NoteCutInfo(saber.saberType, true);
+            notes.CutNote(note, cutInfo);
+            var scoring = new GoodCutScoringElement(new CutScoreBuffer(cutInfo, 70, 12, 30));
+            score.StartScoring(scoring);
+            combo.ChangeCombo(++cuts);
+            energy.ChangeEnergy(0.5f + 0.01f * cuts);
+            if (cuts == 2) score.ChangeMultiplier(2, 0f);
+            EngineLoop.RunFrames(10);
+            score.FinishScoring(scoring);
+            score.ChangeScore(112 * cuts, 112 * cuts, 115 * cuts);
+        }
+
+        var first = notes.SpawnNote(new NoteData(audio.songTime + 0.2f, ColorType.ColorA));
+        var second = notes.SpawnNote(new NoteData(audio.songTime + 0.5f, ColorType.ColorB));
+        var third = notes.SpawnNote(new NoteData(audio.songTime + 0.8f, ColorType.ColorA));
+        Cut(first, sabers.leftSaber);
+        Cut(second, sabers.rightSaber);
+        PrintDrivers("After two cuts");
+
+        var setColor = PluginManager.GetPluginFromId("SiraUtil").Assembly.GetType("SiraUtil.Extras.SaberExtensions")
+                                    .GetMethod("SetColor", BindingFlags.Static | BindingFlags.NonPublic);
+        setColor.Invoke(null, new object[] { sabers.leftSaber.GetComponentInChildren<SaberModelController>(), Color.green });
+        Console.WriteLine($"Left notes colour after SetColor: {PluginState.LeftNotesColor.Value}");
+
+        EngineLoop.RunFrames(20);
+        notes.MissNote(third);
+        combo.ChangeCombo(0);
+        score.ChangeMultiplier(1, 0f);
+        energy.ChangeEnergy(0.37f);
+        score.ChangeScore(224, 224, 345);
+        EngineLoop.RunFrames(10);
+        PrintDrivers("After a miss");
+
+        EngineLoop.LoadScene("MainMenu");
+        EngineLoop.RunFrame();
+        PrintDrivers("After the level");
+    }
+
+    private static SceneContext RunContext<T>(string name, SceneContext parent, Action<T> setUp = null) where T : MonoInstaller
+    {
+        var context = new GameObject(name).AddComponent<SceneContext>();
+        var installer = context.gameObject.AddComponent<T>();
+        setUp?.Invoke(installer);
+        context.Installers.Add(installer);
+        context.ParentContext = parent;
+        context.Run();
+        return context;
+    }
+
+    private static string Children(Component context) =>
+        string.Join(", ", Enumerable.Range(0, context.transform.childCount).Select(i => context.transform.GetChild(i).name));
+
+    private static void PrintDrivers(string when)
+    {
+        var left = DriversController.GetCutCounter(SaberType.SaberA);
+        var right = DriversController.GetCutCounter(SaberType.SaberB);
+        Console.WriteLine($"{when}: score {DriversController.ScorePercentage:F1}%, combo {DriversController.Combo}, misses {DriversController.Misses}, " +
+                          $"energy {DriversController.Energy:F2}, multiplier {DriversController.Multiplier}, cut scores {left.CutScore}/{right.CutScore}, " +
+                          $"left cuts per second {left.CutsPerSecond:F1}, next left note " +
+                          (left.ClosestNoteTime < float.MaxValue ? $"in {left.ClosestNoteTime - DriversController.SongTime:F2} s" : "none"));
     }
 }
