@@ -79,6 +79,8 @@ namespace UnityEngine
         public Texture GetTexture(int nameID) => Get<Texture>(nameID);
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 
+        public void SetBuffer(int nameID, ComputeBuffer value) => Set(nameID, value);
+
         internal override Object CloneAsset() => new Material(this) { name = name + "(Clone)" };
     }
 }
