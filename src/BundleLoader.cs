@@ -14,6 +14,7 @@ namespace BelbeVo
 
         public static readonly BundledMaterials Materials;
         public static readonly BundledTextures Textures;
+        public static readonly BundledObjects Objects;
 
         static BundleLoader()
         {
@@ -24,6 +25,7 @@ namespace BelbeVo
             var bundle = AssetBundle.LoadFromMemory(memory.ToArray());
             Materials = bundle.LoadAsset<BundledMaterials>(nameof(BundledMaterials));
             Textures = bundle.LoadAsset<BundledTextures>(nameof(BundledTextures));
+            Objects = bundle.LoadAsset<BundledObjects>(nameof(BundledObjects));
         }
     }
 }

@@ -77,6 +77,8 @@ namespace BelbeVo
                 }
             }
 
+            UpdateCurve(saberDirection, cutNormal, isSwingForehand, angularVelocityDegree);
+
             // Uses the longer of the previous swing and the current one, so the rate decays while
             // the saber is held still.
             SwingsPerSecond = 1 / Mathf.Max(_previousSwingDuration, timeSinceSwingStart);

@@ -170,13 +170,13 @@ namespace BelbeVo.ParticleSystems
             // The kernel order is fixed: spawn, then physics update, then append the new node,
             // then recompute every node; the node pass runs once per node rather than once per
             // particle.
-            DalsaNix.DispatchComputeX64(closure, library, _spawnEventKernelId, ParticlesCount);
+            SolvarenUtils.DispatchComputeX64(closure, library, _spawnEventKernelId, ParticlesCount);
             
-            DalsaNix.DispatchComputeX64(closure, library, _updateEventKernelId, ParticlesCount);
+            SolvarenUtils.DispatchComputeX64(closure, library, _updateEventKernelId, ParticlesCount);
             
-            DalsaNix.DispatchComputeX64(closure, library, _addNewNodeKernelId, ParticlesCount);
+            SolvarenUtils.DispatchComputeX64(closure, library, _addNewNodeKernelId, ParticlesCount);
             
-            DalsaNix.DispatchComputeX64Huge(closure, library, _recalculateNodesKernelId, TotalNodes);
+            SolvarenUtils.DispatchComputeX64Huge(closure, library, _recalculateNodesKernelId, TotalNodes);
 
             return closure;
         }

@@ -81,9 +81,10 @@ namespace BelbeVo.ParticleSystems
             _streamLastTime = currentTime;
 
             // A non-positive period skips the division and returns one whole unit per call.
-            if (_settings.period <= 0) return _settings.percentage;
-            // For example, a period of 0.05 and a 0.1 s step give 2 × percentage.
-            return _settings.percentage * (dTime / _settings.period);
+            if (_settings.period <= 0) return 1;
+            // For example, a period of 0.05 and a 0.1 s step give 2; the caller scales it by
+            // percentage.
+            return dTime / _settings.period;
         }
 
         private float UpdateBurst(float currentTime)

@@ -30,7 +30,7 @@ namespace BelbeVo.Rendering {
     /// Each mode enables its own keyword and disables the other two, so exactly one blend keyword
     /// is on afterwards. An unknown mode only logs an error and leaves the material as it was.
     /// </summary>
-    public static void SetBlendingMode(Material material, BlendingMode blendingMode) {
+    public static void SetBlendingMode(this Material material, BlendingMode blendingMode) {
       switch (blendingMode) {
         case BlendingMode.Add:
           material.EnableKeyword(AddKeyword);
@@ -67,12 +67,12 @@ namespace BelbeVo.Rendering {
       }
     }
 
-    public static void SetZWrite(Material material, bool value) {
+    public static void SetZWrite(this Material material, bool value) {
       // The shader property takes an int, so true and false are stored as 1 and 0.
       material.SetInt(ZWritePropertyId, value ? 1 : 0);
     }
 
-    public static void SetCullMode(Material material, CullMode cullMode) {
+    public static void SetCullMode(this Material material, CullMode cullMode) {
       material.SetInt(CullPropertyId, (int)cullMode);
     }
 
@@ -85,7 +85,7 @@ namespace BelbeVo.Rendering {
     /// both hue keywords off. The HSB vector is written in every case, even when no keyword reads
     /// it.
     /// </summary>
-    public static void SetHsbTransform(Material material, HsbTransform transform) {
+    public static void SetHsbTransform(this Material material, HsbTransform transform) {
       switch (transform.type) {
         case ColorTransformType.HueShift:
           material.EnableKeyword(HueShiftKeyword);
@@ -108,7 +108,7 @@ namespace BelbeVo.Rendering {
 
     private static readonly int AnimationLayoutPropertyId = Shader.PropertyToID("_AnimationLayout");
     
-    public static void SetAnimationLayout(Material material, AnimationLayout settings) {
+    public static void SetAnimationLayout(this Material material, AnimationLayout settings) {
       // AnimationLayout is passed straight to SetVector, so it must convert to a Vector4.
       material.SetVector(AnimationLayoutPropertyId, settings);
     }
@@ -120,7 +120,7 @@ namespace BelbeVo.Rendering {
     /// When disabled, only the keyword is turned off. The old multiplier stays on the material and
     /// comes back if distortion is enabled again.
     /// </summary>
-    public static void SetDistortionProperties(Material material, bool enabled, float multiplier) {
+    public static void SetDistortionProperties(this Material material, bool enabled, float multiplier) {
       if (enabled) {
         material.EnableKeyword(DistortionKeyword);
         material.SetFloat(DistortionPropertyId, multiplier);

@@ -1,5 +1,5 @@
 using BelbeVo.Rendering;
-using BelbeVo.Sabers.BlurSaber;
+using static BelbeVo.Sabers.BlurSaber;
 using UnityEngine;
 
 namespace BelbeVo._4_Modules;

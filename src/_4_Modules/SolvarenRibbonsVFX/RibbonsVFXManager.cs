@@ -128,7 +128,7 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 
 	private void OnMeshSettingsChanged(VFXMeshSettings value, ObservableValueState state)
 	{
-		_instance.SetMeshSettings(in value);
+		_instance.SetMeshSettings(value);
 	}
 
 	private void OnMaterialSettingsChanged(TrailParticleMaterialManager.Settings value, ObservableValueState state)
@@ -143,12 +143,12 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 
 	private void OnSpawnSettingsChanged(VFXSpawnSettings value, ObservableValueState state)
 	{
-		_instance.SetSpawnSettings(in value);
+		_instance.SetSpawnSettings(value);
 	}
 
 	private void OnPhysicsSettingsChanged(VFXPhysicsSettings value, ObservableValueState state)
 	{
-		_instance.SetPhysicsSettings(in value);
+		_instance.SetPhysicsSettings(value);
 	}
 
 	protected override void OnVisibilityStateChanged(VisibilitySettings value, ObservableValueState state)

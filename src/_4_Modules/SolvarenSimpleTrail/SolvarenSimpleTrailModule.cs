@@ -3,7 +3,6 @@ using BelbeVo.Rendering.Textures;
 using BelbeVo.Trails;
 using Newtonsoft.Json;
 using BelbeVo._4_Modules.SolvarenSimpleTrail;
-using BelbeVo.Lighting;
 using BelbeVo.Rendering;
 using BelbeVo.UI;
 using UnityEngine;
