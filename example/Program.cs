@@ -37,7 +37,7 @@ internal static class Program
             controller.Values["PrimaryButton"] = false;
             controller.Values["Primary2DAxis"] = Vector2.zero;
         }
-        var app = RunContext<PCAppInit>("AppCoreSceneContext", null, init => init.vrPlatformSDK = VRPlatformSDK.OpenVR);
+        var app = SceneContext.Run<PCAppInit>("AppCoreSceneContext", null, init => init.vrPlatformSDK = VRPlatformSDK.OpenVR);
         Object.DontDestroyOnLoad(app);
         EngineLoop.RunFrames(100);
         Console.WriteLine($"App: {Children(app)}; in FPFC: {PluginState.InFPFC.Value}, target FPS: {PluginState.TargetFps.Value}");
@@ -59,7 +59,7 @@ internal static class Program
     private static void PlayLevel(SceneContext app)
     {
         EngineLoop.LoadScene("GameCore");
-        var level = RunContext<GameplayCoreInstaller>("GameplayCoreSceneContext", app);
+        var level = SceneContext.Run<GameplayCoreInstaller>("GameplayCoreSceneContext", app);
         var sabers = level.Container.Resolve<SaberManager>();
         var notes = level.Container.Resolve<BeatmapObjectManager>();
         var score = level.Container.Resolve<ScoreController>();
@@ -121,17 +121,6 @@ internal static class Program
         EngineLoop.LoadScene("MainMenu");
         EngineLoop.RunFrame();
         PrintDrivers("After the level");
-    }
-
-    private static SceneContext RunContext<T>(string name, SceneContext parent, Action<T> setUp = null) where T : MonoInstaller
-    {
-        var context = new GameObject(name).AddComponent<SceneContext>();
-        var installer = context.gameObject.AddComponent<T>();
-        setUp?.Invoke(installer);
-        context.Installers.Add(installer);
-        context.ParentContext = parent;
-        context.Run();
-        return context;
     }
 
     private static string Children(Component context) =>

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using HarmonyLib;
 using IPA.Loader;
 using UnityEngine;
 using Xunit;
@@ -19,7 +20,9 @@ namespace BelbeVo.Tests
             Assert.Equal(1f, MainPluginConfig.Editor.EditorUIScale.Value);
             Assert.Empty(MainPluginConfig.LeftHandConfig.PresetGroups.Items);
             Assert.True(PluginState.BoolValue.Value);
+            Assert.True(Harmony.HasAnyPatches("Ixlanix.BelbeVo"));
             plugin.Exit();
+            Assert.False(Harmony.HasAnyPatches("Ixlanix.BelbeVo"));
         }
 
         [Fact]

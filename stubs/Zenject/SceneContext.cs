@@ -23,6 +23,20 @@ namespace Zenject
 
         public DiContainer Container { get; private set; }
 
+        /// <summary>
+        /// Stand-in only: runs a context on a new object with one installer of type T, set up first.
+        /// </summary>
+        public static SceneContext Run<T>(string name, SceneContext parent = null, Action<T> setUp = null) where T : MonoInstaller
+        {
+            var context = new GameObject(name).AddComponent<SceneContext>();
+            var installer = context.gameObject.AddComponent<T>();
+            setUp?.Invoke(installer);
+            context.Installers.Add(installer);
+            context.ParentContext = parent;
+            context.Run();
+            return context;
+        }
+
         public void Run()
         {
             Container = new DiContainer(ParentContext?.Container) { DefaultParent = transform };
