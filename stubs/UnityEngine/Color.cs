@@ -30,6 +30,7 @@ namespace UnityEngine
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
         public static Color magenta => new Color(1f, 0f, 1f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
+        public static Color grey => gray;
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public Color linear => new Color(ToLinear(r), ToLinear(g), ToLinear(b), a);
