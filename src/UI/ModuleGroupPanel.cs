@@ -254,7 +254,7 @@ namespace BelbeVo.UI
             HsbTransform hsbTransform = _colorController.HsbTransform.Value;
             // An empty transform shows as grey. Otherwise the hue is used at full brightness, with
             // alpha set to half before gamma conversion.
-            Color color = hsbTransform.type == HsbTransformType.Empty
+            Color color = hsbTransform.type == ColorTransformType.Original
                 ? Color.grey
                 : Color.HSVToRGB(hsbTransform.hueRadians, hsbTransform.saturation, 1f);
             color.a = 0.5f;

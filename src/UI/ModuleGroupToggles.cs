@@ -42,7 +42,7 @@ namespace BelbeVo.UI
         private BoolInputContext? _ignoreSmoothingContext;
 
         private bool _subscribed;
-        private VisibilitySettings _visibilitySettings = null!;
+        private VisibilitySettings _visibilitySettings;
 
         private void Awake()
         {

@@ -128,7 +128,7 @@ namespace BelbeVo.UI
 		/// </summary>
 		private Range Range => !_useOverrideRange ? _contextRange : _overrideRange;
 
-		public void OverrideBounds(float min, float max, bool useOverride)
+		public void OverrideBounds(float min, float max, bool useOverride = true)
 		{
 			_useOverrideRange = useOverride;
 			_overrideRange = new Range(min, max);
@@ -179,8 +179,8 @@ namespace BelbeVo.UI
 		{
 			base.UpdateMaterialProperties(material);
 
-			// Both additive modes set the shader flag.
-			var additive = _blendingMode is BlendingMode.Additive or BlendingMode.AlphaAdditive;
+			// The additive mode sets the shader flag.
+			var additive = _blendingMode is BlendingMode.Add;
 
 			material.SetFloat(NormalizedValuePropertyId, _normalizedValue);
 			material.SetColor(ColorPropertyId, _color);

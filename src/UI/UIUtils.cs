@@ -8,7 +8,7 @@ namespace BelbeVo.UI
 {
 	internal static class UIUtils
 	{
-		public static void ApplySkew(ImageView image, float skew = 0.18f)
+		public static void ApplySkew(this ImageView image, float skew = 0.18f)
 		{
 			if (image == null)
 				return;

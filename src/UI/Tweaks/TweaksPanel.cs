@@ -4,8 +4,6 @@ using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BelbeVo.Tweaks;
-using BelbeVo.Utilities;
 
 namespace BelbeVo.UI.Tweaks
 {

@@ -1,0 +1,8 @@
+using BelbeVo.Rendering;
+
+namespace BelbeVo.UI
+{
+    public class CurveInputContext : InputContext<FloatGradient>
+    {
+    }
+}

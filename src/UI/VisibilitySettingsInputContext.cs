@@ -1,0 +1,8 @@
+namespace BelbeVo.UI
+{
+    public class VisibilitySettingsInputContext : InputContext<VisibilitySettings>
+    {
+        public VisibilitySettingsInputContext(IObservableValue<VisibilitySettings> value) : base(value)
+        {}
+    }
+}
