@@ -1,4 +1,5 @@
 using System.Reflection;
+using HarmonyLib;
 using IPA.Loader;
 using UnityEngine;
 using UnityEngine.XR;
@@ -110,13 +111,129 @@ namespace BelbeVo.Tests
             Stop(plugin, app);
         }
 
-        private static SceneContext StartApp(VRPlatformSDK platform) =>
-            SceneContext.Run<PCAppInit>("App", null, init => init.vrPlatformSDK = platform);
+        [Fact]
+        public void StockSabersFollowTheVanillaPreferences()
+        {
+            var plugin = StartPlugin(OneGroupPerHand);
+            var app = StartApp(VRPlatformSDK.OpenVR);
+            var left = StartLevel(app).Container.Resolve<SaberManager>().leftSaber;
+            var model = left.GetComponentInChildren<SaberModelController>();
 
-        private static SceneContext StartLevel(SceneContext app)
+            Assert.Equal(Vector3.zero, model.transform.localScale);
+            Assert.False(model.GetComponentInChildren<Renderer>().enabled);
+            Assert.Null(model.GetComponent<VanillaSmoothie>());
+            Stop(plugin, app);
+
+            plugin = StartPlugin(OneGroupPerHand, @"{""VanillaVisibility"": {""hmd"": true, ""desktop"": false, ""reflections"": false}, ""VanillaIgnoreSmoothing"": false}");
+            app = StartApp(VRPlatformSDK.OpenVR);
+            left = StartLevel(app).Container.Resolve<SaberManager>().leftSaber;
+            model = left.GetComponentInChildren<SaberModelController>();
+
+            Assert.Equal(17, model.GetComponentInChildren<Renderer>().gameObject.layer);
+            Assert.True(model.GetComponentInChildren<Renderer>().enabled);
+            Assert.Same(model.GetComponent<VanillaSmoothie>(), model._saberTrail._movementData);
+            Stop(plugin, app);
+        }
+
+        [Fact]
+        public void InputDriversFollowKeysAndControllers()
+        {
+            var drivers = InputDriversConfig.Default();
+            drivers.inputDriverA.inputFeatureName = "Numpad 1";
+            drivers.inputDriverB.invert = true;
+            drivers.inputDriverC = new InputDriverSettings(0) { inputFeatureName = "PrimaryButton", source = InputDriverSource.RightController, isToggle = true };
+            var plugin = StartPlugin(@"{""Global"": {""InputDrivers"": " + Newtonsoft.Json.JsonConvert.SerializeObject(drivers) + @"}, ""LeftSaber"": [{}], ""RightSaber"": [{}]}");
+            var left = InputDevices.Connect(XRNode.LeftHand);
+            var right = InputDevices.Connect(XRNode.RightHand);
+            left.Values["SecondaryButton"] = true;
+            right.Values["PrimaryButton"] = false;
+            var app = StartApp(VRPlatformSDK.OpenVR);
+            EngineLoop.RunFrames(100);
+            var saber = StartLevel(app).Container.Resolve<SaberManager>().leftSaber.GetComponentInChildren<ZenroRexController>().DriversController;
+
+            Input.SetKey(KeyCode.Keypad1, true);
+            right.Values["PrimaryButton"] = true;
+            EngineLoop.RunFrame();
+            Assert.Equal((1f, 0f, 1f), (saber.GetDriverValue(DriverValueType.InputDriverA), saber.GetDriverValue(DriverValueType.InputDriverB), saber.GetDriverValue(DriverValueType.InputDriverC)));
+
+            Input.SetKey(KeyCode.Keypad1, false);
+            left.Values["SecondaryButton"] = false;
+            right.Values["PrimaryButton"] = false;
+            EngineLoop.RunFrame();
+            Assert.Equal((0f, 1f, 1f), (saber.GetDriverValue(DriverValueType.InputDriverA), saber.GetDriverValue(DriverValueType.InputDriverB), saber.GetDriverValue(DriverValueType.InputDriverC)));
+
+            right.Values["PrimaryButton"] = true;
+            EngineLoop.RunFrame();
+            Assert.Equal(0f, saber.GetDriverValue(DriverValueType.InputDriverC));
+            Stop(plugin, app);
+        }
+
+        [Fact]
+        public void TrickSaberInteropMovesTheModsBladesDuringTricks()
+        {
+            var plugin = StartPlugin(OneGroupPerHand);
+            var app = StartApp(VRPlatformSDK.OpenVR);
+            StartLevel(app);
+            Assert.False(Harmony.HasAnyPatches("BelbeVo.TrickSaberInterop"));
+            Stop(plugin, app);
+
+            plugin = StartPlugin(OneGroupPerHand);
+            PluginManager.SetInstalled("SaberFactory", typeof(PluginManager).Assembly);
+            PluginManager.SetInstalled("TrickSaber", typeof(PluginManager).Assembly);
+            try
+            {
+                app = StartApp(VRPlatformSDK.OpenVR);
+                GameObject sfLeft = null;
+                var sabers = StartLevel(app, manager =>
+                {
+                    foreach (var saber in new[] { manager.leftSaber, manager.rightSaber })
+                    {
+                        var model = new GameObject("SfSaberModelController(Clone)", typeof(MeshRenderer));
+                        model.transform.SetParent(saber.transform, false);
+                        sfLeft ??= model;
+                    }
+                }).Container.Resolve<SaberManager>();
+                var blade = sabers.leftSaber.GetComponentInChildren<ZenroRexController>().transform;
+                Assert.True(Harmony.HasAnyPatches("BelbeVo.TrickSaberInterop"));
+
+                var spin = new GameObject("Spin").AddComponent<TrickSaber.Tricks.SpinTrick>();
+                spin.Init(new TrickSaber.SaberTrickModel(sfLeft));
+                spin.OnTrickStart();
+                EngineLoop.RunFrames(10);
+                Assert.Equal(sfLeft.transform.rotation, blade.rotation);
+                Assert.NotEqual(Quaternion.identity, blade.localRotation);
+                spin.EndTrick();
+                Assert.Equal(Quaternion.identity, blade.localRotation);
+
+                var throwTrick = new GameObject("Throw").AddComponent<TrickSaber.Tricks.ThrowTrick>();
+                var trickModel = new TrickSaber.SaberTrickModel(sfLeft);
+                throwTrick.Init(trickModel);
+                throwTrick.OnTrickStart();
+                EngineLoop.RunFrames(10);
+                Assert.Equal(trickModel.TrickModel.transform.position, blade.position);
+                Assert.NotEqual(sabers.leftSaber.transform.position, blade.position);
+                Stop(plugin, app);
+                Assert.False(Harmony.HasAnyPatches("BelbeVo.TrickSaberInterop"));
+            }
+            finally
+            {
+                PluginManager.SetInstalled("SaberFactory", null);
+                PluginManager.SetInstalled("TrickSaber", null);
+            }
+        }
+
+        private static SceneContext StartApp(VRPlatformSDK platform)
+        {
+            var app = SceneContext.Run<PCAppInit>("App", null, init => init.vrPlatformSDK = platform);
+            Object.DontDestroyOnLoad(app);
+            return app;
+        }
+
+        private static SceneContext StartLevel(SceneContext app, System.Action<SaberManager> beforeFirstFrame = null)
         {
             EngineLoop.LoadScene("GameCore");
             var level = SceneContext.Run<GameplayCoreInstaller>("Level", app);
+            beforeFirstFrame?.Invoke(level.Container.Resolve<SaberManager>());
             EngineLoop.RunFrames(5);
             return level;
         }
@@ -125,6 +242,8 @@ namespace BelbeVo.Tests
         {
             EngineLoop.LoadScene("Empty");
             Object.DestroyImmediate(app.gameObject);
+            InputDevices.Disconnect(XRNode.LeftHand);
+            InputDevices.Disconnect(XRNode.RightHand);
             plugin.Exit();
         }
     }
