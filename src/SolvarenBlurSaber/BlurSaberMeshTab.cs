@@ -3,7 +3,7 @@ using BelbeVo._4_Modules;
 using BelbeVo._4_Modules.SolvarenBlurSaber;
 using BelbeVo.Rendering;
 using BelbeVo.Sabers;
-using BelbeVo.Sabers.BlurSaber;
+using static BelbeVo.Sabers.BlurSaber;
 using BelbeVo.UI;
 using BelbeVo.UI.Attributes;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using BelbeVo.UI.Attributes;
-using BelbeVo.Utils;
 using BelbeVo.UI;
 
 namespace BelbeVo._4_Modules

@@ -1,4 +1,5 @@
 using BelbeVo._4_Modules.SolvarenSimpleTrail;
+using BelbeVo.Trails;
 using BelbeVo.UI;
 using BelbeVo.UI.Attributes;
 using UnityEngine;

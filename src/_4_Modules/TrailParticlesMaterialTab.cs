@@ -113,8 +113,8 @@ namespace BelbeVo._4_Modules
             maskSettings.bladeMappings = _bladeMappingsUIGroup.Mappings;
 
             TrailParticleMaterialManager.Settings settings = _settings.Value;
-            // Any material type other than Distortion is saved as Standard.
-            settings.materialType = _useDistortionMaterial ? MaterialType.Distortion : MaterialType.Standard;
+            // Any material type other than Distortion is saved as Default.
+            settings.materialType = _useDistortionMaterial ? MaterialType.Distortion : MaterialType.Default;
             settings.distortionMultiplier = _distortionMultiplier;
             settings.generalSettings = _renderSettingsUIGroup.GetSettings(general);
             settings.maskSettings = maskSettings;

@@ -1,5 +1,3 @@
-using BelbeVo.Shared;
-
 namespace BelbeVo._4_Modules.SolvarenBlurSaber
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using BelbeVo.Shared;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

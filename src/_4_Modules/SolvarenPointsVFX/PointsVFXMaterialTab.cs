@@ -1,5 +1,4 @@
 using BelbeVo.Rendering;
-using BelbeVo.Shared;
 using BelbeVo.UI;
 using BelbeVo.UI.Attributes;
 using UnityEngine;
@@ -90,7 +89,7 @@ namespace BelbeVo._4_Modules.SolvarenPointsVFX
             _bladeMappingsUIGroup.ReceiveValues();
             
             // Only two material types are shown here, so any type other than Distortion reads back
-            // as unticked and is saved as Particle.
+            // as unticked and is saved as Default.
             _useDistortionMaterial = value.materialType == MaterialType.Distortion;
             _distortionMultiplier = value.distortionMultiplier;
             
@@ -123,7 +122,7 @@ namespace BelbeVo._4_Modules.SolvarenPointsVFX
 
             var material = _settings.Value with
             {
-                materialType = _useDistortionMaterial ? MaterialType.Distortion : MaterialType.Particle,
+                materialType = _useDistortionMaterial ? MaterialType.Distortion : MaterialType.Default,
                 distortionMultiplier = _distortionMultiplier,
                 generalSettings = _renderSettingsUIGroup.GetSettings(renderSettings),
                 maskSettings = mask

@@ -1,5 +1,3 @@
-using BelbeVo._1_Core;
-
 namespace BelbeVo._4_Modules.SolvarenPointsVFX
 {
     internal class PointsVFXModule : AbstractSaberModule<PointsVFXConfig, PointsVFXManager, PointsVFXUIController, VFXGizmosManager>

@@ -1,5 +1,4 @@
 using IPA.Utilities;
-using BelbeVo.Lighting;
 using BelbeVo.ParticleSystems;
 using BelbeVo.Rendering;
 using BelbeVo.Rendering.Textures;
@@ -167,8 +166,8 @@ internal class SparksVFXUIController : AbstractAutomaticUIController<SparksVFXCo
         // reads the whole material settings directly.
         SetSettings<ParticleTextureTab>()
             .Construct(
-                materialSettings: _generalMaterialSettings,
-                textureSettings: _layeredTextureSettings);
+                generalSettings: _generalMaterialSettings,
+                layeredTextureSettings: _layeredTextureSettings);
         
         SetPreview<TrailParticleTexturePreview>()
             .Construct(Config.MaterialSettings);

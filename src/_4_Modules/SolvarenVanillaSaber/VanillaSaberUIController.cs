@@ -1,5 +1,4 @@
 using BelbeVo.UI;
-using BelbeVo.UI.Colorizer;
 
 namespace BelbeVo._4_Modules.SolvarenVanillaSaber
 {
