@@ -7,5 +7,8 @@ namespace BelbeVo.UI
 
         public ColorTransformInputContext(ColorControllerSettings initialValue) : base(initialValue)
         {}
+
+        public ColorTransformInputContext(IObservableValue<ColorControllerSettings> value) : base(value)
+        {}
     }
 }

@@ -73,18 +73,19 @@ namespace BelbeVo.UI
         private void OnContextChanged()
         {
             _labelText.text = _context!.Label;
-            SetUpNumberContext(_xContext, _context.XLabel, _context.MinValue.x);
-            SetUpNumberContext(_yContext, _context.YLabel, _context.MinValue.y);
+            SetUpNumberContext(_xContext, _context.XLabel, _context.MinValue.x, _context.MaxValue.x);
+            SetUpNumberContext(_yContext, _context.YLabel, _context.MinValue.y, _context.MaxValue.y);
             UpdateTexts();
         }
 
-        private void SetUpNumberContext(NumberInputContext numberContext, string label, float minValue)
+        private void SetUpNumberContext(NumberInputContext numberContext, string label, float minValue, float maxValue)
         {
             numberContext.Header = $"{_context!.Label} {label}";
             numberContext.Label = label;
             numberContext.Postfix = _context.Postfix;
             numberContext.DecimalsCount = _context.DecimalsCount;
             numberContext.MinValue = minValue;
+            numberContext.MaxValue = maxValue;
         }
 
         private void OnValueChanged(Vector2 value, ObservableValueState state)

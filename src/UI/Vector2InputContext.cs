@@ -3,7 +3,8 @@ using UnityEngine;
 namespace BelbeVo.UI
 {
     /// <summary>
-    /// XLabel and YLabel name the two numbers; an infinite MinValue component means no bound.
+    /// XLabel and YLabel name the two numbers; an infinite MinValue or MaxValue component means no
+    /// bound.
     /// </summary>
     public class Vector2InputContext : InputContext<Vector2>
     {
@@ -12,5 +13,6 @@ namespace BelbeVo.UI
         public string Postfix { get; set; } = string.Empty;
         public int DecimalsCount { get; set; } = 2;
         public Vector2 MinValue { get; set; } = new Vector2(float.NegativeInfinity, float.NegativeInfinity);
+        public Vector2 MaxValue { get; set; } = new Vector2(float.PositiveInfinity, float.PositiveInfinity);
     }
 }
