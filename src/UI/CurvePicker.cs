@@ -95,7 +95,8 @@ namespace BelbeVo.UI
             point.time = value;
             _curve.controlPoints.RemoveAt(_selectedIndex);
             InsertSorted(point);
-            PreviewCurve();
+            PreviewValue(Copy(_curve));
+            UpdateTexts();
         }
 
         private void OnPointValueChanged(float value, ObservableValueState state)
@@ -103,7 +104,8 @@ namespace BelbeVo.UI
             FloatGradient.ControlPoint point = _curve.controlPoints[_selectedIndex];
             point.value = value;
             _curve.controlPoints[_selectedIndex] = point;
-            PreviewCurve();
+            PreviewValue(Copy(_curve));
+            UpdateTexts();
         }
 
         [UIAction("InterpolationOnClick"), UsedImplicitly]
@@ -176,11 +178,20 @@ namespace BelbeVo.UI
             UpdateFields();
         }
 
+        /// <summary>
+        /// Edits that come from the point's own fields refresh only the texts, so a number being
+        /// typed is not written back over.
+        /// </summary>
+        private void UpdateTexts()
+        {
+            _interpolationButtonText.text = $"Interpolation: {_curve.interpolationType}";
+            _pointText.text = $"Point {_selectedIndex + 1} of {_curve.controlPoints.Count}";
+        }
+
         private void UpdateFields()
         {
             FloatGradient.ControlPoint point = _curve.controlPoints[_selectedIndex];
-            _interpolationButtonText.text = $"Interpolation: {_curve.interpolationType}";
-            _pointText.text = $"Point {_selectedIndex + 1} of {_curve.controlPoints.Count}";
+            UpdateTexts();
             _timeContext.SetValue(point.time, this);
             _valueContext.SetValue(point.value, this);
         }
