@@ -1,15 +1,19 @@
 // The start: plays the host's part. It points the game's UserData folder at a folder (the first
 // argument, or ./UserData; a main config with one preset group per hand is written there when it has
-// none), loads BelbeVo.dll the way the mod loader does, starts the game's app on a headset, plays one
-// level and quits. The log goes to the console.
+// none), loads BelbeVo.dll the way the mod loader does, starts the game's app on a headset, opens the
+// menu, the mod's tab and the preset editor, plays one level and quits. The log goes to the console.
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using BeatSaberMarkupLanguage.GameplaySetup;
 using BelbeVo;
+using BelbeVo.UI;
 using IPA.Loader;
 using IPA.Utilities;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using UnityEngine.XR;
 using Zenject;
 using Object = UnityEngine.Object;
@@ -42,7 +46,7 @@ internal static class Program
         EngineLoop.RunFrames(100);
         Console.WriteLine($"App: {Children(app)}; in FPFC: {PluginState.InFPFC.Value}, target FPS: {PluginState.TargetFps.Value}");
 
-        // The menu and the mod's tab come here.
+        Menu(app);
 
         PlayLevel(app);
 
@@ -51,6 +55,43 @@ internal static class Program
         Console.WriteLine(EngineLoop.Exceptions.Count == 0 ? "Done." : $"Done with {EngineLoop.Exceptions.Count} exception(s).");
         return EngineLoop.Exceptions.Count == 0 ? 0 : 1;
     }
+
+    /// <summary>
+    /// The menu: the mod's postfix on its installer adds the mod's tab, the editor's two screens and
+    /// the menu sabers. The tab opens; its first group's Edit button opens the editor, whose Exit
+    /// button closes it.
+    /// </summary>
+    private static void Menu(SceneContext app)
+    {
+        EngineLoop.LoadScene("MainMenu");
+        var menu = SceneContext.Run<MainSettingsMenuViewControllersInstaller>("MenuSceneContext", app);
+        var tab = GameplaySetup.instance.OpenTab("BelbeVo");
+        EngineLoop.RunFrames(10);
+        var handle = menu.Container.Resolve<MenuPlayerController>().leftController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>();
+        Console.WriteLine($"Menu: {Children(menu)}; the tab shows " +
+                          $"{tab.GetComponentsInChildren<ModuleGroupPanel>().Length} preset group(s), left stock handle {(handle.enabled ? "shown" : "hidden")}");
+
+        MainPluginConfig.Editor.PreviewType.SetValue(SaberPreviewType.LeftHand, app);
+        Click(Find(tab, "EditButton")[0]);
+        EngineLoop.RunFrames(5);
+        var editor = Object.FindObjectsOfType<EditorScreenViewController>()[0];
+        var preview = Object.FindObjectsOfType<PreviewScreenViewController>()[0];
+        Console.WriteLine($"Editor opened on {EditorState.PresetName.Value}: editor screen {(editor.gameObject.activeInHierarchy ? "shown" : "hidden")}, " +
+                          $"preview screen {(preview.gameObject.activeInHierarchy ? "shown" : "hidden")}, " +
+                          $"Edit button {(Find(tab, "EditButton")[0].GetComponent<Button>().interactable ? "enabled" : "disabled")}, " +
+                          $"left stock handle {(handle.enabled ? "shown" : "hidden")}");
+
+        Click(Find(editor.gameObject, "ExitOnClick")[0]);
+        EngineLoop.RunFrames(2);
+        Console.WriteLine($"Editor closed: editor screen {(editor.gameObject.activeInHierarchy ? "shown" : "hidden")}, left stock handle {(handle.enabled ? "shown" : "hidden")}");
+        GameplaySetup.instance.Close();
+    }
+
+    private static System.Collections.Generic.List<GameObject> Find(GameObject root, string name) =>
+        root.GetComponentsInChildren<Transform>(true).Where(t => t.name == name).Select(t => t.gameObject).ToList();
+
+    private static void Click(GameObject target) =>
+        ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.pointerClickHandler);
 
     /// <summary>
     /// Three notes: one cut by each saber and one missed, with the score, combo, energy and

@@ -1,6 +1,5 @@
 using BeatSaberMarkupLanguage.Attributes;
 using JetBrains.Annotations;
-using BelbeVo._9_Resources;
 using BelbeVo.UI.Dialogs;
 using UnityEngine;
 
@@ -51,17 +50,23 @@ namespace BelbeVo.UI
             _driverDSlider.SetContext(EditorState.DriverDContext);
             _spawnDriverSlider.SetContext(EditorState.SpawnDriverContext);
         }
-        protected override void OnResume()
+        /// <summary>
+        /// The flag is set while the dialog shows, so it is cleared however the dialog goes away:
+        /// closed, interrupted, covered by another modal or hidden with the editor.
+        /// </summary>
+        private void OnEnable()
         {
-            // Every resume sets the flag again; only CloseOnClick clears it, so closing the dialog
-            // any other way leaves it set.
             EditorState.DriversPreviewActive.SetValue(true, this);
+        }
+
+        private void OnDisable()
+        {
+            EditorState.DriversPreviewActive.SetValue(false, this);
         }
 
         [UIAction("CloseOnClick"), UsedImplicitly]
         private void CloseOnClick()
         {
-            EditorState.DriversPreviewActive.SetValue(false, this);
             Close();
         }
     }

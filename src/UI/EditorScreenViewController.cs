@@ -53,22 +53,22 @@ namespace BelbeVo.UI
         {
             // Child panels are created in Awake so the UIValue fields are filled before BSML
             // parses the view.
-            _copyButton = Instantiate<IconButton>(transform);
-            _pasteButton = Instantiate<IconButton>(transform);
+            _copyButton = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
+            _pasteButton = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
 
-            _modulesPanel = Instantiate<ModulesPanel>(transform);
+            _modulesPanel = SolvarenUIComponentV2.Instantiate<ModulesPanel>(transform);
 
-            settingsPanel = Instantiate<SettingsPanel>(transform);
+            settingsPanel = SolvarenUIComponentV2.Instantiate<SettingsPanel>(transform);
 
-            tabsPanel = Instantiate<TabsPanel>(transform);
+            tabsPanel = SolvarenUIComponentV2.Instantiate<TabsPanel>(transform);
 
-            previewPanel = Instantiate<PreviewPanel>(transform);
+            previewPanel = SolvarenUIComponentV2.Instantiate<PreviewPanel>(transform);
 
-            _bottomLeftPanel = Instantiate<BottomLeftPanel>(transform);
+            _bottomLeftPanel = SolvarenUIComponentV2.Instantiate<BottomLeftPanel>(transform);
 
-            _bottomMiddlePanel = Instantiate<BottomMiddlePanel>(transform);
+            _bottomMiddlePanel = SolvarenUIComponentV2.Instantiate<BottomMiddlePanel>(transform);
 
-            _signature = Instantiate<Signature>(transform);
+            _signature = SolvarenUIComponentV2.Instantiate<Signature>(transform);
 
             Instance = this;
         }

@@ -1,7 +1,6 @@
 using BeatSaberMarkupLanguage.Attributes;
 using HMUI;
 using JetBrains.Annotations;
-using BelbeVo._9_Resources;
 using UnityEngine;
 
 namespace BelbeVo.UI

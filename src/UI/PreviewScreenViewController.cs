@@ -2,7 +2,6 @@ using BeatSaberMarkupLanguage.Attributes;
 using BeatSaberMarkupLanguage.ViewControllers;
 using HMUI;
 using JetBrains.Annotations;
-using BelbeVo._9_Resources;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -48,16 +47,16 @@ namespace BelbeVo.UI
         /// </summary>
         private void Awake()
         {
-            _staticToggle = Instantiate<IconButton>(transform);
-            _abovePreviewWindowToggle = Instantiate<IconButton>(transform);
-            _aboveEditorWindowToggle = Instantiate<IconButton>(transform);
-            _leftHandToggle = Instantiate<IconButton>(transform);
-            _rightHandToggle = Instantiate<IconButton>(transform);
-            _colorButton = Instantiate<IconButton>(transform);
-            _driversButton = Instantiate<IconButton>(transform);
+            _staticToggle = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
+            _abovePreviewWindowToggle = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
+            _aboveEditorWindowToggle = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
+            _leftHandToggle = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
+            _rightHandToggle = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
+            _colorButton = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
+            _driversButton = SolvarenUIComponentV2.Instantiate<IconButton>(transform);
             
-            _spsField = Instantiate<SliderField>(transform);
-            _bubbleColorField = Instantiate<ColorField>(transform);
+            _spsField = SolvarenUIComponentV2.Instantiate<SliderField>(transform);
+            _bubbleColorField = SolvarenUIComponentV2.Instantiate<ColorField>(transform);
         }
 
         [UIAction("#post-parse"), UsedImplicitly]

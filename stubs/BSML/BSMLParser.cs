@@ -5,6 +5,7 @@
 // "#post-parse" action runs. A "~name" value reads the host's [UIValue("name")] member, and is read
 // again whenever the host raises PropertyChanged for that name. macro.as-host parses its children with
 // a [UIValue] object as their host; macro.reparent moves a transform value under the current parent.
+// A modal-keyboard starts hidden; on-enter gets the text entered on it.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -42,7 +43,8 @@ namespace BeatSaberMarkupLanguage
             ["text-segments"] = gameObject => Leaf<TextSegmentedControl>(gameObject),
             ["button"] = CreateButton,
             ["list"] = CreateList,
-            ["scroll-view"] = CreateScrollView
+            ["scroll-view"] = CreateScrollView,
+            ["modal-keyboard"] = CreateModalKeyboard
         };
 
         private static readonly Dictionary<string, Action<GameObject, object>> ValueAttributes = new Dictionary<string, Action<GameObject, object>>
@@ -119,6 +121,10 @@ namespace BeatSaberMarkupLanguage
                     var select = FindAction(host, value, true);
                     if (gameObject.GetComponent<TableView>() is TableView tableView) tableView.didSelectCellWithIdxEvent += (table, idx) => Invoke(select, host, table, idx);
                     else Require<SegmentedControl>(gameObject, attribute, false).didSelectCellEvent += (control, idx) => Invoke(select, host, control, idx);
+                    return;
+                case "on-enter":
+                    var enter = FindAction(host, value, true);
+                    Require<ModalKeyboard>(gameObject, attribute, false).EnterPressed += text => Invoke(enter, host, text);
                     return;
             }
 
@@ -235,6 +241,17 @@ namespace BeatSaberMarkupLanguage
             var content = Child(viewport, "Content");
             Child(gameObject.transform, "ScrollBar");
             return content;
+        }
+
+        private static Transform CreateModalKeyboard(GameObject gameObject)
+        {
+            var keyboard = gameObject.AddComponent<ModalKeyboard>();
+            keyboard.modalView = gameObject.AddComponent<ModalView>();
+            keyboard.KeyboardText = Child(gameObject.transform, "KeyboardText").gameObject.AddComponent<TextMeshProUGUI>();
+            var enter = Child(gameObject.transform, "Enter").gameObject.AddComponent<Button>();
+            enter.onClick.AddListener(keyboard.OnEnter);
+            gameObject.SetActive(false);
+            return null;
         }
 
         private static Transform Child(Transform parent, string name)

@@ -1,5 +1,6 @@
 // Stand-in for BSML's components: clickable images and texts (a pointer click raises OnClickEvent;
-// hovering shows the highlight colour) and the list's table data, whose cells are simple text cells.
+// hovering shows the highlight colour), the list's table data, whose cells are simple text cells, and
+// the modal keyboard.
 using System;
 using System.Collections.Generic;
 using HMUI;
@@ -139,6 +140,27 @@ namespace BeatSaberMarkupLanguage.Components
             var cell = GetSimpleTextTableCell();
             cell.text = data[idx].text;
             return cell;
+        }
+    }
+
+    /// <summary>
+    /// A modal (hidden until shown) holding the typed text, its child "KeyboardText", and an Enter key,
+    /// its child button "Enter". The host's part types by setting the text; Enter hides the modal and
+    /// hands the text to the view's on-enter action.
+    /// </summary>
+    public class ModalKeyboard : MonoBehaviour
+    {
+        public ModalView modalView;
+        internal TextMeshProUGUI KeyboardText;
+
+        internal event Action<string> EnterPressed;
+
+        public void SetText(string text) => KeyboardText.text = text;
+
+        internal void OnEnter()
+        {
+            modalView.Hide(true);
+            EnterPressed?.Invoke(KeyboardText.text);
         }
     }
 }

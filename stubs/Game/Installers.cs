@@ -1,6 +1,6 @@
 // Stand-in for the game's three installers that the mod patches. Each InstallBindings is kept from
 // inlining so that a Harmony postfix on it runs. PCAppInit binds the app's services, the gameplay core
-// installer a level's; the menu's services are not stood in, so its installer binds nothing.
+// installer a level's, the menu's settings installer the menu player.
 using System.Runtime.CompilerServices;
 using Zenject;
 
@@ -40,8 +40,14 @@ public class GameplayCoreInstaller : MonoInstaller
     }
 }
 
+/// <summary>
+/// Its container's parent is the app's, which holds the PlayerDataModel the menu reads.
+/// </summary>
 public class MainSettingsMenuViewControllersInstaller : MonoInstaller
 {
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override void InstallBindings() {}
+    public override void InstallBindings()
+    {
+        Container.Bind<MenuPlayerController>().FromNewComponentOnNewGameObject().AsSingle().NonLazy();
+    }
 }

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.AssetBundle over the project's placeholder bytes. LoadAsset<T> gives a blank T
 // whose serialized Unity-object fields hold blank objects of their declared types: a material, a small
 // transparent texture, a sprite, a compute shader, or, for a component type, an inactive prefab object
-// carrying that component (and its required ones), filled the same way, with Transform fields as children.
+// carrying that component (and its required ones), filled the same way, with Transform fields as children
+// and a blank material on its renderers.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -41,6 +42,7 @@ namespace UnityEngine
                 var prefab = GameObject.CreateAsset(name);
                 var component = prefab.AddComponent(type);
                 foreach (var behaviour in prefab.GetComponents<Component>()) Fill(behaviour, prefab);
+                foreach (var renderer in prefab.GetComponents<Renderer>()) renderer.sharedMaterial = new Material(new Shader { name = name }) { name = name };
                 return component;
             }
 
