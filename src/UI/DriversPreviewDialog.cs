@@ -51,16 +51,30 @@ namespace BelbeVo.UI
             _spawnDriverSlider.SetContext(EditorState.SpawnDriverContext);
         }
         /// <summary>
-        /// The flag is set while the dialog shows, so it is cleared however the dialog goes away:
-        /// closed, interrupted, covered by another modal or hidden with the editor.
+        /// The flag is set while the dialog shows. A pause under another modal keeps it; the dialog
+        /// hidden with the editor, or closed in any way, clears it.
         /// </summary>
         private void OnEnable()
         {
             EditorState.DriversPreviewActive.SetValue(true, this);
         }
 
+        /// <summary>
+        /// A pause or a close hides the dialog's own object, so it is still active itself only when
+        /// the editor hides it.
+        /// </summary>
         private void OnDisable()
         {
+            if (gameObject.activeSelf)
+            {
+                EditorState.DriversPreviewActive.SetValue(false, this);
+            }
+        }
+
+        protected override void OnDispose()
+        {
+            base.OnDispose();
+
             EditorState.DriversPreviewActive.SetValue(false, this);
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for HMUI's TableView and its cells: reloading asks the data source for every cell (through
-// CellForIdx, reusing cells by identifier) and places them under the table; a pointer click on a cell
-// selects it and raises didSelectCellWithIdxEvent.
+// CellForIdx, reusing cells by identifier, shown again when dequeued) and places them under the table;
+// a pointer click on a cell selects it and raises didSelectCellWithIdxEvent.
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -62,6 +62,7 @@ namespace HMUI
         {
             var cell = _reusableCells.Find(reusable => reusable != null && reusable.reuseIdentifier == identifier);
             _reusableCells.Remove(cell);
+            if (cell != null) cell.gameObject.SetActive(true);
             return cell;
         }
 
