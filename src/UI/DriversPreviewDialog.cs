@@ -1,6 +1,5 @@
 using BeatSaberMarkupLanguage.Attributes;
 using JetBrains.Annotations;
-using BelbeVo._9_Resources;
 using BelbeVo.UI.Dialogs;
 using UnityEngine;
 
@@ -51,17 +50,37 @@ namespace BelbeVo.UI
             _driverDSlider.SetContext(EditorState.DriverDContext);
             _spawnDriverSlider.SetContext(EditorState.SpawnDriverContext);
         }
-        protected override void OnResume()
+        /// <summary>
+        /// The flag is set while the dialog shows. A pause under another modal keeps it; the dialog
+        /// hidden with the editor, or closed in any way, clears it.
+        /// </summary>
+        private void OnEnable()
         {
-            // Every resume sets the flag again; only CloseOnClick clears it, so closing the dialog
-            // any other way leaves it set.
             EditorState.DriversPreviewActive.SetValue(true, this);
+        }
+
+        /// <summary>
+        /// A pause or a close hides the dialog's own object, so it is still active itself only when
+        /// the editor hides it.
+        /// </summary>
+        private void OnDisable()
+        {
+            if (gameObject.activeSelf)
+            {
+                EditorState.DriversPreviewActive.SetValue(false, this);
+            }
+        }
+
+        protected override void OnDispose()
+        {
+            base.OnDispose();
+
+            EditorState.DriversPreviewActive.SetValue(false, this);
         }
 
         [UIAction("CloseOnClick"), UsedImplicitly]
         private void CloseOnClick()
         {
-            EditorState.DriversPreviewActive.SetValue(false, this);
             Close();
         }
     }
