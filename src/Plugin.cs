@@ -1,5 +1,12 @@
 using System;
 using System.IO;
+using BelbeVo._4_Modules.SolvarenBlurSaber;
+using BelbeVo._4_Modules.SolvarenErrorModule;
+using BelbeVo._4_Modules.SolvarenPointsVFX;
+using BelbeVo._4_Modules.SolvarenRibbonsVFX;
+using BelbeVo._4_Modules.SolvarenSimpleTrail;
+using BelbeVo._4_Modules.SolvarenSparksVFX;
+using BelbeVo._4_Modules.SolvarenVanillaSaber;
 using BelbeVo.Storages;
 using IPA;
 using IPA.Utilities;
@@ -32,6 +39,7 @@ namespace BelbeVo
         public void OnApplicationStart()
         {
             RunStartupDuty(InitializeStorages);
+            RunStartupDuty(RegisterModules);
             RunStartupDuty(PluginConfig.Load);
             RunStartupDuty(MainPluginConfig.Initialize);
             RunStartupDuty(EditorState.Initialize);
@@ -54,6 +62,21 @@ namespace BelbeVo
             Directory.CreateDirectory(UserDataDirectory);
             PresetsStorage.Instance.Refresh();
             CustomTexturesStorage.Instance.Refresh();
+        }
+
+        /// <summary>
+        /// The error module is hidden from the editor; it writes entries that failed to load back
+        /// unchanged.
+        /// </summary>
+        private static void RegisterModules()
+        {
+            ModulesManager.RegisterModule(new BlurSaberModule());
+            ModulesManager.RegisterModule(new VanillaSaberModule());
+            ModulesManager.RegisterModule(new SimpleTrailModule());
+            ModulesManager.RegisterModule(new PointsVFXModule());
+            ModulesManager.RegisterModule(new RibbonsVFXModule());
+            ModulesManager.RegisterModule(new SparksVFXModule());
+            ModulesManager.RegisterModule(new ErrorModule());
         }
 
         private void RunStartupDuty(Action duty)
