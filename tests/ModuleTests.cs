@@ -37,6 +37,7 @@ namespace BelbeVo.Tests
             Assert.Equal((6, 6 * 14), (blurMesh.vertices.Select(v => v.z).Distinct().Count(), blurMesh.vertices.Length));
             Assert.Equal(0.25f * BlurMeshBuilder.ThicknessToRadius, blurMesh.vertices.Max(v => v.x), 5);
             Assert.Equal(3101, MaterialOf(blur).renderQueue);
+            Assert.Equal(new Vector3(0f, 0f, 0.1f), blur.transform.parent.localPosition);
 
             var trail = saber.GetComponentInChildren<SimpleTrail>();
             Assert.Equal(Mathf.CeilToInt(0.3f * PluginState.TargetFps.Value), ComputeParameter(trail, "_CurvedSegmentsCount"));
@@ -260,6 +261,7 @@ namespace BelbeVo.Tests
             blurSettings.saberProfile = new FloatGradient { interpolationType = InterpolationType.Linear, controlPoints = new List<FloatGradient.ControlPoint> { new(0f, 0.25f), new(1f, 0.25f) } };
             blurSettings.renderQueue = 3101;
             blur.SaberSettings.SetValue(blurSettings, null);
+            blur.LocalTransform.SetValue(new LocalTransformConfig(new Vector3(0f, 0f, 0.1f), Vector3.zero, Vector3.one), null);
 
             var trail = (SimpleTrailConfig)configs[1];
             trail.MeshSettings.SetValue(new TrailMeshSettings(0) { TrailLength = 0.3f }, null);
