@@ -1,6 +1,7 @@
-// Stand-in for BSML's GameplaySetup: it keeps the tabs mods add to the gameplay-setup screen. The
-// host's part shows the screen on a tab with OpenTab (a tab's view is parsed, with its host, the first
-// time it shows) and leaves the screen with Close. The screen, a canvas, lives across scenes.
+// Stand-in for BSML's GameplaySetup: it keeps the tabs mods add to the gameplay-setup screen, one
+// per name (adding a name it holds already keeps the tab it has). The host's part shows the screen on
+// a tab with OpenTab (a tab's view is parsed, with its host, the first time it shows) and leaves the
+// screen with Close. The screen, a canvas, lives across scenes.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,7 +14,11 @@ namespace BeatSaberMarkupLanguage.GameplaySetup
 
         public static GameplaySetup instance { get; } = new GameplaySetup();
 
-        public void AddTab(string name, string resource, object host) => _tabs.Add(new Tab(name, resource, host));
+        public void AddTab(string name, string resource, object host)
+        {
+            if (_tabs.Exists(t => t.Name == name)) return;
+            _tabs.Add(new Tab(name, resource, host));
+        }
 
         public void RemoveTab(string name)
         {
