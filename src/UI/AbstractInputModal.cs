@@ -45,12 +45,12 @@ namespace BelbeVo.UI
         /// </summary>
         protected void PreviewValue(TV value, bool overrideOriginalValue = false)
         {
+            Context.PreviewValue(value, this);
             if (overrideOriginalValue)
             {
                 _originalValue = value;
+                OnValueChanged(value, ObservableValueState.Preview);
             }
-
-            Context.PreviewValue(value, overrideOriginalValue ? Context : this);
         }
 
         public override void Interrupt()
