@@ -1,0 +1,226 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using BeatSaberMarkupLanguage.GameplaySetup;
+using BelbeVo._4_Modules.SolvarenBlurSaber;
+using BelbeVo._4_Modules.SolvarenSimpleTrail;
+using BelbeVo.UI;
+using BelbeVo.UI.Dialogs;
+using HMUI;
+using IPA.Loader;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Zenject;
+using Object = UnityEngine.Object;
+
+namespace BelbeVo.Tests
+{
+    /// <summary>
+    /// The preset editor, opened from the mod's tab in the menu the way the start opens it. The left
+    /// hand's group uses the preset "Mine" (a blur saber named Blade); the right hand's uses none.
+    /// </summary>
+    public class EditorTests : HostTest, IDisposable
+    {
+        private const string Mine = @"{""Version"": 1, ""LocalTransform"": {}, ""Modules"": [{""ModuleId"": ""ixlanix.blur-saber"", ""Version"": 1, ""Config"": {""Name"": ""Blade""}}]}";
+
+        private readonly LoadedPlugin _plugin;
+        private readonly SceneContext _app;
+        private readonly SceneContext _menu;
+        private readonly GameObject _tab;
+
+        /// <summary>
+        /// Starts the plug-in here, before a test method that names EditorState is compiled.
+        /// </summary>
+        public EditorTests()
+        {
+            _plugin = StartPlugin(@"{""Global"": {}, ""Editor"": {}, ""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": [{}]}");
+            File.WriteAllText(Path.Combine(ModFolder, "Presets", "Mine.json"), Mine);
+            MainPluginConfig.MassReload();
+            RenewEditorState();
+            _app = SceneContext.Run<PCAppInit>("App", null, init => init.vrPlatformSDK = VRPlatformSDK.OpenVR);
+            Object.DontDestroyOnLoad(_app);
+            EngineLoop.LoadScene("MainMenu");
+            _menu = SceneContext.Run<MainSettingsMenuViewControllersInstaller>("Menu", _app);
+            _tab = GameplaySetup.instance.OpenTab("BelbeVo");
+            EngineLoop.RunFrames(5);
+        }
+
+        public void Dispose()
+        {
+            GameplaySetup.instance.Close();
+            EngineLoop.LoadScene("Empty");
+            Object.DestroyImmediate(_app.gameObject);
+            _plugin.Exit();
+        }
+
+        /// <summary>
+        /// The game starts the plug-in once, and EditorState binds its contexts to the editor config
+        /// and adds its preview group on that first start; each test's start here gets the same.
+        /// Kept apart from the constructor, which runs before the plug-in has loaded its config.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void RenewEditorState()
+        {
+            typeof(EditorState).TypeInitializer.Invoke(null, null);
+            EditorState.Initialize();
+        }
+
+        [Fact]
+        public void EditButtonOpensTheEditorOnTheGroupsPreset()
+        {
+            MainPluginConfig.Editor.PreviewType.SetValue(SaberPreviewType.LeftHand, this);
+            var handle = _menu.Container.Resolve<MenuPlayerController>().leftController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>();
+            var editButtons = Find(_tab, "EditButton");
+            Click(editButtons[0]);
+            EngineLoop.RunFrames(5);
+            var editor = EditorScreen;
+            var preview = PreviewScreen;
+
+            Assert.Equal("Mine", EditorState.PresetName.Value);
+            Assert.Equal("Blade", Assert.Single(EditorState.GroupConfig.ModuleConfigs.Items).DisplayName);
+            Assert.True(editor.gameObject.activeInHierarchy);
+            Assert.True(preview.gameObject.activeInHierarchy);
+            Assert.All(editButtons, button => Assert.False(button.GetComponent<Button>().interactable));
+            Assert.False(handle.enabled);
+
+            Click(Find(editor.gameObject, "ExitOnClick")[0]);
+            EngineLoop.RunFrame();
+            Assert.False(editor.gameObject.activeInHierarchy);
+            Assert.False(preview.gameObject.activeInHierarchy);
+            Assert.True(editButtons[1].GetComponent<Button>().interactable);
+            Assert.True(handle.enabled);
+
+            Click(editButtons[1]);
+            EngineLoop.RunFrame();
+            Assert.Equal("NewPreset", EditorState.PresetName.Value);
+            Assert.Empty(EditorState.GroupConfig.ModuleConfigs.Items);
+        }
+
+        [Fact]
+        public void ModuleListAddsTogglesRemovesSelectsAndRenamesModules()
+        {
+            var editor = OpenEditor();
+            var blade = EditorState.GroupConfig.ModuleConfigs.Items[0];
+            Click(Find(editor.gameObject, "AddModuleOnClick")[0]);
+            EngineLoop.RunFrame();
+            var dialog = Object.FindObjectsOfType<AddModuleDialog>().Single();
+            var options = dialog.GetComponentsInChildren<SimpleTextTableCell>();
+            Assert.Equal(new[] { "Blur Saber", "Vanilla Saber", "Simple Trail", "Points VFX", "Ribbons VFX", "Sparks VFX" }, options.Select(cell => cell.text));
+
+            Click(options[2].gameObject);
+            EngineLoop.RunFrames(2);
+            var trail = Assert.IsType<SimpleTrailConfig>(EditorState.GroupConfig.ModuleConfigs.Items[1]);
+            Assert.Same(trail, EditorState.SelectedConfig.Value);
+            Assert.Equal(("Simple Trail", true), (trail.DisplayName, trail.Enabled.Value));
+            Assert.True(dialog == null);
+            Assert.Equal(new[] { "Module", "Mesh", "Material", "Drivers", "Texture" }, Tabs(editor));
+            Assert.Equal(new[] { "Blade", "Simple Trail" }, Rows(editor).Select(row => row.text));
+            var trailManager = PreviewSaber.GetComponentInChildren<SimpleTrailManager>();
+            Assert.True(trailManager.gameObject.activeSelf);
+
+            var trailRow = Rows(editor)[1].GetComponentInChildren<ModuleCellOverlay>();
+            Click(IconOf(Field<IconButton>(Field<IconToggle>(trailRow, "_enabledToggle"), "_button")));
+            Assert.False(trail.Enabled.Value);
+            Assert.False(trailManager.gameObject.activeSelf);
+            Click(IconOf(Field<IconButton>(Field<IconToggle>(trailRow, "_enabledToggle"), "_button")));
+            Assert.True(trailManager.gameObject.activeSelf);
+
+            Click(Rows(editor)[0].gameObject);
+            EngineLoop.RunFrames(2);
+            Assert.Same(blade, EditorState.SelectedConfig.Value);
+            Assert.Equal(new[] { "Module", "Mesh", "Material", "Drivers" }, Tabs(editor));
+
+            Rename(editor, "Edge");
+            EngineLoop.RunFrame();
+            Assert.Equal("Edge", blade.DisplayName);
+            Assert.Equal(new[] { "Edge", "Simple Trail" }, Rows(editor).Select(row => row.text));
+
+            Click(IconOf(Field<IconButton>(trailRow, "_removeButton")));
+            EngineLoop.RunFrames(2);
+            Assert.Same(blade, Assert.Single(EditorState.GroupConfig.ModuleConfigs.Items));
+            Assert.Same(blade, EditorState.SelectedConfig.Value);
+            Assert.Equal(new[] { "Edge" }, Rows(editor).Select(row => row.text));
+            Assert.Null(PreviewSaber.GetComponentInChildren<SimpleTrailManager>(true));
+        }
+
+        [Fact]
+        public void CopiedModuleIsPastedAsAnIndependentCopy()
+        {
+            var editor = OpenEditor();
+            var blade = EditorState.GroupConfig.ModuleConfigs.Items[0];
+            var paste = IconOf(Field<IconButton>(editor, "_pasteButton"));
+            Assert.False(paste.GetComponent<Graphic>().raycastTarget);
+            Assert.Equal("Paste Module", paste.GetComponent<HoverHint>().text);
+
+            Click(IconOf(Field<IconButton>(editor, "_copyButton")));
+            Assert.True(paste.GetComponent<Graphic>().raycastTarget);
+            Assert.Equal("Paste Module (Blade)", paste.GetComponent<HoverHint>().text);
+
+            Click(paste);
+            Click(paste);
+            EngineLoop.RunFrames(2);
+            var modules = EditorState.GroupConfig.ModuleConfigs.Items;
+            Assert.Equal(3, modules.Count);
+            Assert.All(modules.Skip(1), copy => Assert.Equal("Blade", Assert.IsType<BlurSaberConfig>(copy).DisplayName));
+            Assert.Equal(3, modules.Distinct().Count());
+            Assert.Same(modules[2], EditorState.SelectedConfig.Value);
+            Assert.Equal(new[] { "Blade", "Blade", "Blade" }, Rows(editor).Select(row => row.text));
+
+            modules[1].DisplayName = "Copy";
+            Assert.Equal(new[] { "Blade", "Copy", "Blade" }, modules.Select(module => module.DisplayName));
+            Assert.Equal(3, PreviewSaber.GetComponentsInChildren<BlurSaberManager>().Length);
+        }
+
+        /// <summary>
+        /// Opens the editor from the left hand's group, on the preset "Mine".
+        /// </summary>
+        private EditorScreenViewController OpenEditor()
+        {
+            Click(Find(_tab, "EditButton")[0]);
+            EngineLoop.RunFrames(2);
+            return EditorScreen;
+        }
+
+        private static ZenroRexController PreviewSaber => Object.FindObjectsOfType<ZenroRexController>().Single(saber => saber.EditorSaber);
+
+        private static SimpleTextTableCell[] Rows(EditorScreenViewController editor) =>
+            editor.GetComponentsInChildren<ModulesPanel>().Single().GetComponentsInChildren<SimpleTextTableCell>()
+                .Where(cell => cell.GetComponentInChildren<ModuleCellOverlay>() != null).ToArray();
+
+        private static string[] Tabs(EditorScreenViewController editor) =>
+            Enumerable.Range(0, editor.tabsPanel.GetComponentInChildren<TextSegmentedControl>().transform.childCount)
+                .Select(i => editor.tabsPanel.GetComponentInChildren<TextSegmentedControl>().transform.GetChild(i).name).ToArray();
+
+        /// <summary>
+        /// Types a name into the selected module's name field, on its Module tab.
+        /// </summary>
+        private static void Rename(EditorScreenViewController editor, string name)
+        {
+            Click(Find(editor.tabsPanel.gameObject, "Module")[0]);
+            EngineLoop.RunFrame();
+            var field = editor.settingsPanel.GetComponentsInChildren<StringField>().Single();
+            Click(Find(field.gameObject, "ValueButton")[0]);
+            Find(field.gameObject, "KeyboardText")[0].GetComponent<TMPro.TextMeshProUGUI>().text = name;
+            Click(Find(field.gameObject, "Enter")[0]);
+        }
+
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+        private static GameObject IconOf(IconButton button) => Find(button.gameObject, "ImageComponent")[0];
+
+        private static EditorScreenViewController EditorScreen => Object.FindObjectsOfType<EditorScreenViewController>().Single();
+
+        private static PreviewScreenViewController PreviewScreen => Object.FindObjectsOfType<PreviewScreenViewController>().Single();
+
+        private static System.Collections.Generic.List<GameObject> Find(GameObject root, string name) =>
+            root.GetComponentsInChildren<Transform>(true).Where(t => t.name == name).Select(t => t.gameObject).ToList();
+
+        private static void Click(GameObject target) =>
+            ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.pointerClickHandler);
+    }
+}
