@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using BeatSaberMarkupLanguage.GameplaySetup;
+using BeatSaberMarkupLanguage.FloatingScreen;
+using BelbeVo._4_Modules;
 using BelbeVo._4_Modules.SolvarenBlurSaber;
 using BelbeVo._4_Modules.SolvarenSimpleTrail;
 using BelbeVo.UI;
@@ -175,6 +177,75 @@ namespace BelbeVo.Tests
             Assert.Equal(3, PreviewSaber.GetComponentsInChildren<BlurSaberManager>().Length);
         }
 
+        [Fact]
+        public void SaveWritesThePresetUnderTheTypedNameAndReloadsItsGroups()
+        {
+            var editor = OpenEditor();
+            File.WriteAllText(Path.Combine(ModFolder, "Presets", "Other.json"), Mine);
+            EditorState.GroupConfig.ModuleConfigs.Items[0].DisplayName = "Edge";
+            var dialog = OpenSaveDialog(editor);
+            var options = dialog.GetComponentsInChildren<SimpleTextTableCell>();
+            Assert.Equal(new[] { "Mine", "Other" }, options.Select(cell => cell.text));
+            Assert.Equal(new[] { true, false }, options.Select(cell => cell.selected));
+
+            Click(options[1].gameObject);
+            EngineLoop.RunFrame();
+            Assert.Equal("Other", EditorState.PresetName.Value);
+            Assert.Equal(new[] { false, true }, options.Select(cell => cell.selected));
+            Type(dialog.GetComponentInChildren<StringField>(), "Mine");
+            EngineLoop.RunFrame();
+            Assert.Equal(new[] { true, false }, options.Select(cell => cell.selected));
+
+            var left = MainPluginConfig.LeftHandConfig.PresetGroups.Items[0];
+            var right = MainPluginConfig.RightHandConfig.PresetGroups.Items[0];
+            var leftBefore = left.ModuleConfigs.Items[0];
+            Click(Find(dialog.gameObject, "SaveOnClick")[0]);
+            EngineLoop.RunFrame();
+            Assert.True(dialog == null);
+            Assert.Contains("Edge", File.ReadAllText(Path.Combine(ModFolder, "Presets", "Mine.json")));
+            Assert.DoesNotContain("Edge", File.ReadAllText(Path.Combine(ModFolder, "Presets", "Other.json")));
+            Assert.NotSame(leftBefore, left.ModuleConfigs.Items[0]);
+            Assert.NotSame(EditorState.GroupConfig.ModuleConfigs.Items[0], left.ModuleConfigs.Items[0]);
+            Assert.Equal("Edge", left.ModuleConfigs.Items[0].DisplayName);
+            Assert.Empty(right.ModuleConfigs.Items);
+
+            // An empty name is written as it is, to a file named ".json", listed with an empty name.
+            dialog = OpenSaveDialog(editor);
+            Type(dialog.GetComponentInChildren<StringField>(), "");
+            Click(Find(dialog.gameObject, "SaveOnClick")[0]);
+            Assert.True(File.Exists(Path.Combine(ModFolder, "Presets", ".json")));
+            dialog = OpenSaveDialog(editor);
+            Assert.Equal(new[] { "", "Mine", "Other" }, dialog.GetComponentsInChildren<SimpleTextTableCell>().Select(cell => cell.text));
+        }
+
+        [Fact]
+        public void BottomBarRescalesAndRecurvesTheEditorAndTogglesGizmos()
+        {
+            var editor = OpenEditor();
+            var bar = editor.GetComponentInChildren<BottomMiddlePanel>().gameObject;
+            var screen = editor.GetComponentInParent<FloatingScreen>();
+            Click(Find(bar, "ScaleButton")[0]);
+            Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "One", "Dot", "Two");
+            Click(Find(bar, "CurvatureButton")[0]);
+            Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "Zero", "Dot", "Two", "Five");
+
+            Assert.Equal(0.014f * 1.2f, screen.transform.localScale.x, 5);
+            Assert.Equal(160f, screen.GetComponent<CurvedCanvasSettings>().radius, 3);
+            Assert.Equal(new[] { "1.2", "0.25" }, new[] { "ScaleButton", "CurvatureButton" }.Select(button => Find(bar, button)[0].GetComponentInChildren<TMPro.TextMeshProUGUI>().text));
+            GameplaySetup.instance.Close();
+            var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(ModFolder, "MainConfig.json")))["Editor"];
+            Assert.Equal((1.2f, 0.25f), (saved.Value<float>("EditorUIScale"), saved.Value<float>("EditorUICurvature")));
+
+            var gizmos = PreviewSaber.GetComponentInChildren<BlurSaberGizmosManager>().GetComponent<MeshRenderer>();
+            Assert.True(gizmos.enabled);
+            var toggle = IconOf(Field<IconButton>(Field<IconToggle>(bar.GetComponent<BottomMiddlePanel>(), "_gizmosToggle"), "_button"));
+            Click(toggle);
+            Assert.False(gizmos.enabled);
+            Assert.False(MainPluginConfig.Editor.GizmosEnabled.Value);
+            Click(toggle);
+            Assert.True(gizmos.enabled);
+        }
+
         /// <summary>
         /// Opens the editor from the left hand's group, on the preset "Mine".
         /// </summary>
@@ -202,10 +273,35 @@ namespace BelbeVo.Tests
         {
             Click(Find(editor.tabsPanel.gameObject, "Module")[0]);
             EngineLoop.RunFrame();
-            var field = editor.settingsPanel.GetComponentsInChildren<StringField>().Single();
+            Type(editor.settingsPanel.GetComponentsInChildren<StringField>().Single(), name);
+        }
+
+        private static SavePresetDialog OpenSaveDialog(EditorScreenViewController editor)
+        {
+            Click(Find(editor.GetComponentInChildren<BottomLeftPanel>().gameObject, "SaveOnClick")[0]);
+            EngineLoop.RunFrame();
+            return Object.FindObjectsOfType<SavePresetDialog>().Single();
+        }
+
+        /// <summary>
+        /// Types a text on the field's keyboard and enters it.
+        /// </summary>
+        private static void Type(StringField field, string text)
+        {
             Click(Find(field.gameObject, "ValueButton")[0]);
-            Find(field.gameObject, "KeyboardText")[0].GetComponent<TMPro.TextMeshProUGUI>().text = name;
+            Find(field.gameObject, "KeyboardText")[0].GetComponent<TMPro.TextMeshProUGUI>().text = text;
             Click(Find(field.gameObject, "Enter")[0]);
+        }
+
+        /// <summary>
+        /// Clears the number pad, presses the named keys and applies.
+        /// </summary>
+        private static void Enter(NumberPicker picker, params string[] keys)
+        {
+            Click(Find(picker.gameObject, "ClearOnClick")[0]);
+            foreach (var key in keys) Click(Find(picker.gameObject, key + "OnClick")[0]);
+            Click(Find(picker.gameObject, "ApplyButton")[0]);
+            EngineLoop.RunFrame();
         }
 
         private static T Field<T>(object owner, string name) =>
