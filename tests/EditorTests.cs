@@ -246,6 +246,140 @@ namespace BelbeVo.Tests
             Assert.True(gizmos.enabled);
         }
 
+        [Fact]
+        public void PreviewTypesMoveThePreviewSaberAndAreSaved()
+        {
+            OpenEditor();
+            var preview = PreviewScreen;
+            var saber = PreviewSaber;
+            var swing = Object.FindObjectsOfType<SaberPreviewController>().Single();
+            var player = _menu.Container.Resolve<MenuPlayerController>();
+            var rightHandle = player.rightController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>();
+            Assert.Same(swing.saberRoot, saber.transform.parent);
+
+            Click(IconOf(Field<IconButton>(preview, "_rightHandToggle")));
+            EngineLoop.RunFrame();
+            Assert.Same(player.rightController.transform.Find("MenuHandle"), saber.transform.parent);
+            Assert.Equal(SaberType.SaberB, saber.Type.Value);
+            Assert.False(rightHandle.enabled);
+            Assert.False(swing.gameObject.activeSelf);
+
+            Click(IconOf(Field<IconButton>(preview, "_leftHandToggle")));
+            EngineLoop.RunFrame();
+            Assert.Same(player.leftController.transform.Find("MenuHandle"), saber.transform.parent);
+            Assert.Equal(SaberType.SaberA, saber.Type.Value);
+            Assert.True(rightHandle.enabled);
+
+            Click(IconOf(Field<IconButton>(preview, "_aboveEditorWindowToggle")));
+            EngineLoop.RunFrame();
+            Assert.Equal("AboveEditorWindowPreviewRoot", saber.transform.parent.name);
+            Assert.Same(EditorScreen.GetComponentInParent<FloatingScreen>().transform, saber.transform.parent.parent);
+
+            Click(IconOf(Field<IconButton>(preview, "_abovePreviewWindowToggle")));
+            EngineLoop.RunFrame();
+            Assert.Equal("AbovePreviewWindowPreviewRoot", saber.transform.parent.name);
+            Assert.Same(preview.GetComponentInParent<FloatingScreen>().transform, saber.transform.parent.parent);
+            Assert.Equal(SaberType.SaberA, saber.Type.Value);
+
+            Click(IconOf(Field<IconButton>(preview, "_staticToggle")));
+            EngineLoop.RunFrame();
+            Assert.Same(swing.saberRoot, saber.transform.parent);
+            Assert.True(swing.gameObject.activeSelf);
+            Assert.True(saber.gameObject.activeSelf);
+
+            Click(IconOf(Field<IconButton>(preview, "_abovePreviewWindowToggle")));
+            GameplaySetup.instance.Close();
+            var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(ModFolder, "MainConfig.json")))["Editor"];
+            Assert.Equal(SaberPreviewType.AbovePreviewWindow, saved["PreviewType"].ToObject<SaberPreviewType>());
+        }
+
+        [Fact]
+        public void PreviewScreenSetsTheSwingTheBubbleAndTheColours()
+        {
+            OpenEditor();
+            var preview = PreviewScreen;
+            var swing = Object.FindObjectsOfType<SaberPreviewController>().Single();
+            var cuts = 0;
+            PreviewSaber.NoteWasCutEvent += () => cuts++;
+            var speed = preview.GetComponentInChildren<SliderField>();
+            Assert.Equal("1<size=50%> (60 BPM)</size>", Find(speed.gameObject, "TextComponent")[0].GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            Click(Find(speed.gameObject, "EditButton")[0]);
+            Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "One", "Dot", "Five");
+            Assert.Equal("1.5<size=50%> (90 BPM)</size>", Find(speed.gameObject, "TextComponent")[0].GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal(1.5f, swing.swingsPerSecond);
+            cuts = 0;
+            EngineLoop.RunFrames(180);
+            Assert.Equal(3, cuts);
+
+            Click(IconOf(Field<IconButton>(preview, "_leftHandToggle")));
+            EngineLoop.RunFrame();
+            cuts = 0;
+            EditorState.DoFakeCut();
+            Assert.Equal(0, cuts);
+
+            Click(Find(preview.GetComponentInChildren<ColorField>().gameObject, "ImageObject")[0]);
+            var picker = Object.FindObjectsOfType<ColorPicker>().Single();
+            Click(Find(Field<SliderField>(picker, "_valueSlider").gameObject, "EditButton")[0]);
+            Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "One");
+            Assert.Equal(new Color(1f, 1f, 1f, 0.96f), Field<MeshRenderer>(swing, "bubble").material.GetColor(Shader.PropertyToID("_Color")));
+            Click(Find(picker.gameObject, "ApplyButton")[0]);
+            Assert.Equal(new Color(1f, 1f, 1f, 0.96f), MainPluginConfig.Editor.PreviewBackgroundColor.Value);
+
+            Click(IconOf(Field<IconButton>(preview, "_colorButton")));
+            Assert.Single(Object.FindObjectsOfType<ColorTransformPicker>());
+        }
+
+        [Fact]
+        public void DriversPreviewDrivesThePreviewSaberUntilItCloses()
+        {
+            var editor = OpenEditor();
+            var preview = PreviewScreen;
+            var handle = preview.GetComponentInParent<FloatingScreen>().GetComponentInChildren<FloatingScreenHandle>(true).gameObject;
+            var blade = Field<Material>(PreviewSaber.GetComponentInChildren<Sabers.BlurSaber>(), "_materialInstance");
+            var drivers = OpenDriversPreview(preview);
+            Assert.True(EditorState.DriversPreviewActive.Value);
+            Assert.False(handle.activeSelf);
+
+            Click(Find(Field<SliderField>(drivers, "_driverASlider").gameObject, "EditButton")[0]);
+            Assert.True(EditorState.DriversPreviewActive.Value);
+            Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "Dot", "Five");
+            Assert.True(EditorState.DriversPreviewActive.Value);
+            Assert.Equal(new Vector4(0.5f, 0f, 0f, 0f), blade.GetVector(Shader.PropertyToID("_DriverValues")));
+
+            Click(Find(drivers.gameObject, "CloseOnClick")[0]);
+            EngineLoop.RunFrame();
+            Assert.False(EditorState.DriversPreviewActive.Value);
+            Assert.True(handle.activeSelf);
+            EditorState.DriverAContext.SetValue(0.8f);
+            EngineLoop.RunFrame();
+            Assert.Equal(0.5f, blade.GetVector(Shader.PropertyToID("_DriverValues")).x);
+
+            // Closed with the editor, the dialog shows again when the editor opens again.
+            drivers = OpenDriversPreview(preview);
+            Click(Find(editor.gameObject, "ExitOnClick")[0]);
+            Assert.False(EditorState.DriversPreviewActive.Value);
+            OpenEditor();
+            Assert.True(drivers.gameObject.activeInHierarchy);
+            Assert.True(EditorState.DriversPreviewActive.Value);
+
+            // The editor closed while a slider's number pad is open over the dialog.
+            Click(Find(Field<SliderField>(drivers, "_driverBSlider").gameObject, "EditButton")[0]);
+            Click(Find(editor.gameObject, "ExitOnClick")[0]);
+            Assert.False(EditorState.DriversPreviewActive.Value);
+            OpenEditor();
+
+            // A dialog opened on the editor screen closes the one on the preview screen.
+            OpenSaveDialog(editor);
+            Assert.True(drivers == null);
+            Assert.False(EditorState.DriversPreviewActive.Value);
+
+            OpenDriversPreview(preview);
+            EngineLoop.LoadScene("GameCore");
+            EngineLoop.RunFrame();
+            Assert.False(EditorState.DriversPreviewActive.Value);
+        }
+
         /// <summary>
         /// Opens the editor from the left hand's group, on the preset "Mine".
         /// </summary>
@@ -274,6 +408,13 @@ namespace BelbeVo.Tests
             Click(Find(editor.tabsPanel.gameObject, "Module")[0]);
             EngineLoop.RunFrame();
             Type(editor.settingsPanel.GetComponentsInChildren<StringField>().Single(), name);
+        }
+
+        private static DriversPreviewDialog OpenDriversPreview(PreviewScreenViewController preview)
+        {
+            Click(IconOf(Field<IconButton>(preview, "_driversButton")));
+            EngineLoop.RunFrame();
+            return Object.FindObjectsOfType<DriversPreviewDialog>().Single();
         }
 
         private static SavePresetDialog OpenSaveDialog(EditorScreenViewController editor)

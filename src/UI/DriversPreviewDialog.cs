@@ -49,32 +49,34 @@ namespace BelbeVo.UI
             _driverCSlider.SetContext(EditorState.DriverCContext);
             _driverDSlider.SetContext(EditorState.DriverDContext);
             _spawnDriverSlider.SetContext(EditorState.SpawnDriverContext);
+
+            EditorState.IsOpened.AddStateListener(OnPresetEditorOpenedChanged, this);
         }
-        /// <summary>
-        /// The flag is set while the dialog shows. A pause under another modal keeps it; the dialog
-        /// hidden with the editor, or closed in any way, clears it.
-        /// </summary>
-        private void OnEnable()
+
+        protected override void OnResume()
         {
+            // Every resume sets the flag again; a pause under a nested modal keeps it.
             EditorState.DriversPreviewActive.SetValue(true, this);
         }
 
         /// <summary>
-        /// A pause or a close hides the dialog's own object, so it is still active itself only when
-        /// the editor hides it.
+        /// The editor closing clears the flag even while the dialog is paused under a nested modal;
+        /// opening it again shows the dialog, still open, again.
         /// </summary>
-        private void OnDisable()
+        private void OnPresetEditorOpenedChanged(bool value, ObservableValueState state)
         {
-            if (gameObject.activeSelf)
-            {
-                EditorState.DriversPreviewActive.SetValue(false, this);
-            }
+            EditorState.DriversPreviewActive.SetValue(value, this);
         }
 
+        /// <summary>
+        /// However the dialog closes (its Close button, another modal interrupting it, the menu
+        /// going away), it is destroyed, which clears the flag.
+        /// </summary>
         protected override void OnDispose()
         {
             base.OnDispose();
 
+            EditorState.IsOpened.RemoveStateListener(OnPresetEditorOpenedChanged);
             EditorState.DriversPreviewActive.SetValue(false, this);
         }
 
