@@ -53,6 +53,7 @@ namespace BelbeVo.Tests
 
         public void Dispose()
         {
+            PresetEditor.CloseEditor();
             GameplaySetup.instance.Close();
             EngineLoop.LoadScene("Empty");
             Object.DestroyImmediate(_app.gameObject);
@@ -62,7 +63,7 @@ namespace BelbeVo.Tests
         /// <summary>
         /// The game starts the plug-in once, and EditorState binds its contexts to the editor config
         /// and adds its preview group on that first start; each test's start here gets the same.
-        /// Kept apart from the constructor, which runs before the plug-in has loaded its config.
+        /// Kept out of the constructor, which is compiled before the plug-in loads its config.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RenewEditorState()
@@ -378,6 +379,70 @@ namespace BelbeVo.Tests
             EngineLoop.LoadScene("GameCore");
             EngineLoop.RunFrame();
             Assert.False(EditorState.DriversPreviewActive.Value);
+        }
+
+        [Fact]
+        public void WithoutModulesNothingIsSelected()
+        {
+            var editor = OpenEditor();
+            var copy = IconOf(Field<IconButton>(editor, "_copyButton"));
+            Assert.True(copy.GetComponent<Graphic>().raycastTarget);
+            Click(IconOf(Field<IconButton>(Rows(editor)[0].GetComponentInChildren<ModuleCellOverlay>(), "_removeButton")));
+            EngineLoop.RunFrames(2);
+            Assert.Null(EditorState.SelectedConfig.Value);
+            Assert.Empty(Rows(editor));
+            Assert.Empty(Tabs(editor));
+            Assert.Null(editor.settingsPanel.GetComponentInChildren<AbstractSettingsList>());
+            Assert.False(copy.GetComponent<Graphic>().raycastTarget);
+
+            File.WriteAllText(Path.Combine(ModFolder, "Presets", "Broken.json"), "{");
+            File.WriteAllText(Path.Combine(ModFolder, "Presets", "Other.json"), Mine);
+            PresetEditor.OpenEditor("Other");
+            PresetEditor.OpenEditor("Broken");
+            EngineLoop.RunFrames(2);
+            Assert.Equal("NewPreset", EditorState.PresetName.Value);
+            Assert.Empty(EditorState.GroupConfig.ModuleConfigs.Items);
+            Assert.Null(EditorState.SelectedConfig.Value);
+            Assert.Empty(Rows(editor));
+        }
+
+        [Fact]
+        public void ModulesThatFailToLoadAreListedAndSavedBackUnchanged()
+        {
+            const string unknown = @"{""ModuleId"": ""someone.glow"", ""Version"": 3, ""Config"": {""Glow"": 2}}";
+            File.WriteAllText(Path.Combine(ModFolder, "Presets", "Mine.json"), Mine.Replace("}]}", "}, " + unknown + "]}"));
+            var editor = OpenEditor();
+            Assert.Equal(new[] { "Blade", "!Error!" }, Rows(editor).Select(row => row.text));
+
+            Click(Rows(editor)[1].gameObject);
+            EngineLoop.RunFrames(2);
+            Assert.Equal("ixlanix.error", EditorState.SelectedConfig.Value.ModuleId);
+            Click(Find(OpenSaveDialog(editor).gameObject, "SaveOnClick")[0]);
+            var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(ModFolder, "Presets", "Mine.json")));
+            Assert.True(Newtonsoft.Json.Linq.JToken.DeepEquals(Newtonsoft.Json.Linq.JObject.Parse(unknown), saved["Modules"][1]));
+        }
+
+        [Fact]
+        public void EditorScreenTakesOnlyAnAppliedScale()
+        {
+            var editor = OpenEditor();
+            var bar = editor.GetComponentInChildren<BottomMiddlePanel>().gameObject;
+            var screen = editor.GetComponentInParent<FloatingScreen>().transform;
+            var label = Find(bar, "ScaleButton")[0].GetComponentInChildren<TMPro.TextMeshProUGUI>();
+            Click(Find(bar, "ScaleButton")[0]);
+            var picker = Object.FindObjectsOfType<NumberPicker>().Single();
+            Click(Find(picker.gameObject, "ClearOnClick")[0]);
+            Click(Find(picker.gameObject, "DotOnClick")[0]);
+            Click(Find(picker.gameObject, "SevenOnClick")[0]);
+            EngineLoop.RunFrame();
+            Assert.Equal("0.7", label.text);
+            Assert.Equal(0.014f, screen.localScale.x, 5);
+
+            Click(Find(picker.gameObject, "CancelOnClick")[0]);
+            EngineLoop.RunFrame();
+            Assert.Equal("1", label.text);
+            Assert.Equal(0.014f, screen.localScale.x, 5);
+            Assert.Equal(1f, MainPluginConfig.Editor.EditorUIScale.Value);
         }
 
         /// <summary>
