@@ -43,6 +43,7 @@ namespace BelbeVo.Tests
             File.WriteAllText(Path.Combine(ModFolder, "Presets", "Mine.json"), Mine);
             MainPluginConfig.MassReload();
             RenewEditorState();
+            PluginState.PageIndex.SetValue(1, this);
             _app = SceneContext.Run<PCAppInit>("App", null, init => init.vrPlatformSDK = VRPlatformSDK.OpenVR);
             Object.DontDestroyOnLoad(_app);
             EngineLoop.LoadScene("MainMenu");
@@ -55,6 +56,8 @@ namespace BelbeVo.Tests
         {
             PresetEditor.CloseEditor();
             GameplaySetup.instance.Close();
+            GameplaySetup.instance.RemoveTab(ModPanelUIHelper.TabName);
+            Object.DestroyImmediate(ModPanelUI.instance.gameObject);
             EngineLoop.LoadScene("Empty");
             Object.DestroyImmediate(_app.gameObject);
             _plugin.Exit();

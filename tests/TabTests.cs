@@ -487,8 +487,6 @@ namespace BelbeVo.Tests
             File.WriteAllText(Path.Combine(ModFolder, "MainConfig.json"), mainConfig);
             if (preferences != null) File.WriteAllText(Path.Combine(ModFolder, "Preferences.json"), preferences);
             _plugin = PluginLoader.Start(typeof(Plugin).Assembly);
-            InputDevices.Connect(XRNode.LeftHand);
-            InputDevices.Connect(XRNode.RightHand);
             _app = SceneContext.Run<PCAppInit>("App", null, init => init.vrPlatformSDK = platform);
             Object.DontDestroyOnLoad(_app);
             PluginState.PageIndex.SetValue(1, this);
@@ -515,8 +513,6 @@ namespace BelbeVo.Tests
             Object.DestroyImmediate(ModPanelUI.instance.gameObject);
             EngineLoop.LoadScene("Empty");
             if (_app != null) Object.DestroyImmediate(_app.gameObject);
-            InputDevices.Disconnect(XRNode.LeftHand);
-            InputDevices.Disconnect(XRNode.RightHand);
             _plugin?.Exit();
             Assert.Empty(EngineLoop.Exceptions.Skip(_exceptions));
         }
