@@ -25,62 +25,24 @@ namespace BelbeVo.Tests
     /// The preset editor, opened from the mod's tab in the menu the way the start opens it. The left
     /// hand's group uses the preset "Mine" (a blur saber named Blade); the right hand's uses none.
     /// </summary>
-    public class EditorTests : HostTest, IDisposable
+    public class EditorTests : MenuTest
     {
         private const string Mine = @"{""Version"": 1, ""LocalTransform"": {}, ""Modules"": [{""ModuleId"": ""ixlanix.blur-saber"", ""Version"": 1, ""Config"": {""Name"": ""Blade""}}]}";
 
-        private readonly LoadedPlugin _plugin;
-        private readonly SceneContext _app;
-        private readonly SceneContext _menu;
         private readonly GameObject _tab;
 
-        /// <summary>
-        /// Starts the plug-in here, before a test method that names EditorState is compiled.
-        /// </summary>
         public EditorTests()
         {
-            _plugin = StartPlugin(@"{""Global"": {}, ""Editor"": {}, ""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": [{}]}");
-            File.WriteAllText(Path.Combine(ModFolder, "Presets", "Mine.json"), Mine);
-            MainPluginConfig.MassReload();
-            RenewEditorState();
-            PluginState.PageIndex.SetValue(1, this);
-            _app = SceneContext.Run<PCAppInit>("App", null, init => init.vrPlatformSDK = VRPlatformSDK.OpenVR);
-            Object.DontDestroyOnLoad(_app);
-            EngineLoop.LoadScene("MainMenu");
-            _menu = SceneContext.Run<MainSettingsMenuViewControllersInstaller>("Menu", _app);
-            _tab = GameplaySetup.instance.OpenTab("BelbeVo");
-            EngineLoop.RunFrames(5);
-        }
-
-        public void Dispose()
-        {
-            PresetEditor.CloseEditor();
-            GameplaySetup.instance.Close();
-            GameplaySetup.instance.RemoveTab(ModPanelUIHelper.TabName);
-            Object.DestroyImmediate(ModPanelUI.instance.gameObject);
-            EngineLoop.LoadScene("Empty");
-            Object.DestroyImmediate(_app.gameObject);
-            _plugin.Exit();
-        }
-
-        /// <summary>
-        /// The game starts the plug-in once, and EditorState binds its contexts to the editor config
-        /// and adds its preview group on that first start; each test's start here gets the same.
-        /// Kept out of the constructor, which is compiled before the plug-in loads its config.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void RenewEditorState()
-        {
-            typeof(EditorState).TypeInitializer.Invoke(null, null);
-            EditorState.Initialize();
+            StartMenu(@"{""Global"": {}, ""Editor"": {}, ""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": [{}]}", presets: ("Mine", Mine));
+            _tab = OpenTab();
         }
 
         [Fact]
         public void EditButtonOpensTheEditorOnTheGroupsPreset()
         {
             MainPluginConfig.Editor.PreviewType.SetValue(SaberPreviewType.LeftHand, this);
-            var handle = _menu.Container.Resolve<MenuPlayerController>().leftController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>();
-            var editButtons = Find(_tab, "EditButton");
+            var handle = Menu.Container.Resolve<MenuPlayerController>().leftController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>();
+            var editButtons = FindAll(_tab, "EditButton");
             Click(editButtons[0]);
             EngineLoop.RunFrames(5);
             var editor = EditorScreen;
@@ -93,7 +55,7 @@ namespace BelbeVo.Tests
             Assert.All(editButtons, button => Assert.False(button.GetComponent<Button>().interactable));
             Assert.False(handle.enabled);
 
-            Click(Find(editor.gameObject, "ExitOnClick")[0]);
+            Click(FindAll(editor.gameObject, "ExitOnClick")[0]);
             EngineLoop.RunFrame();
             Assert.False(editor.gameObject.activeInHierarchy);
             Assert.False(preview.gameObject.activeInHierarchy);
@@ -111,7 +73,7 @@ namespace BelbeVo.Tests
         {
             var editor = OpenEditor();
             var blade = EditorState.GroupConfig.ModuleConfigs.Items[0];
-            Click(Find(editor.gameObject, "AddModuleOnClick")[0]);
+            Click(FindAll(editor.gameObject, "AddModuleOnClick")[0]);
             EngineLoop.RunFrame();
             var dialog = Object.FindObjectsOfType<AddModuleDialog>().Single();
             var options = dialog.GetComponentsInChildren<SimpleTextTableCell>();
@@ -203,7 +165,7 @@ namespace BelbeVo.Tests
             var left = MainPluginConfig.LeftHandConfig.PresetGroups.Items[0];
             var right = MainPluginConfig.RightHandConfig.PresetGroups.Items[0];
             var leftBefore = left.ModuleConfigs.Items[0];
-            Click(Find(dialog.gameObject, "SaveOnClick")[0]);
+            Click(FindAll(dialog.gameObject, "SaveOnClick")[0]);
             EngineLoop.RunFrame();
             Assert.True(dialog == null);
             Assert.Contains("Edge", File.ReadAllText(Path.Combine(ModFolder, "Presets", "Mine.json")));
@@ -216,7 +178,7 @@ namespace BelbeVo.Tests
             // An empty name is written as it is, to a file named ".json", listed with an empty name.
             dialog = OpenSaveDialog(editor);
             Type(dialog.GetComponentInChildren<StringField>(), "");
-            Click(Find(dialog.gameObject, "SaveOnClick")[0]);
+            Click(FindAll(dialog.gameObject, "SaveOnClick")[0]);
             Assert.True(File.Exists(Path.Combine(ModFolder, "Presets", ".json")));
             dialog = OpenSaveDialog(editor);
             Assert.Equal(new[] { "", "Mine", "Other" }, dialog.GetComponentsInChildren<SimpleTextTableCell>().Select(cell => cell.text));
@@ -228,14 +190,14 @@ namespace BelbeVo.Tests
             var editor = OpenEditor();
             var bar = editor.GetComponentInChildren<BottomMiddlePanel>().gameObject;
             var screen = editor.GetComponentInParent<FloatingScreen>();
-            Click(Find(bar, "ScaleButton")[0]);
+            Click(FindAll(bar, "ScaleButton")[0]);
             Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "One", "Dot", "Two");
-            Click(Find(bar, "CurvatureButton")[0]);
+            Click(FindAll(bar, "CurvatureButton")[0]);
             Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "Zero", "Dot", "Two", "Five");
 
             Assert.Equal(0.014f * 1.2f, screen.transform.localScale.x, 5);
             Assert.Equal(160f, screen.GetComponent<CurvedCanvasSettings>().radius, 3);
-            Assert.Equal(new[] { "1.2", "0.25" }, new[] { "ScaleButton", "CurvatureButton" }.Select(button => Find(bar, button)[0].GetComponentInChildren<TMPro.TextMeshProUGUI>().text));
+            Assert.Equal(new[] { "1.2", "0.25" }, new[] { "ScaleButton", "CurvatureButton" }.Select(button => FindAll(bar, button)[0].GetComponentInChildren<TMPro.TextMeshProUGUI>().text));
             GameplaySetup.instance.Close();
             var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(ModFolder, "MainConfig.json")))["Editor"];
             Assert.Equal((1.2f, 0.25f), (saved.Value<float>("EditorUIScale"), saved.Value<float>("EditorUICurvature")));
@@ -257,7 +219,7 @@ namespace BelbeVo.Tests
             var preview = PreviewScreen;
             var saber = PreviewSaber;
             var swing = Object.FindObjectsOfType<SaberPreviewController>().Single();
-            var player = _menu.Container.Resolve<MenuPlayerController>();
+            var player = Menu.Container.Resolve<MenuPlayerController>();
             var rightHandle = player.rightController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>();
             Assert.Same(swing.saberRoot, saber.transform.parent);
 
@@ -306,11 +268,11 @@ namespace BelbeVo.Tests
             var cuts = 0;
             PreviewSaber.NoteWasCutEvent += () => cuts++;
             var speed = preview.GetComponentInChildren<SliderField>();
-            Assert.Equal("1<size=50%> (60 BPM)</size>", Find(speed.gameObject, "TextComponent")[0].GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal("1<size=50%> (60 BPM)</size>", FindAll(speed.gameObject, "TextComponent")[0].GetComponent<TMPro.TextMeshProUGUI>().text);
 
-            Click(Find(speed.gameObject, "EditButton")[0]);
+            Click(FindAll(speed.gameObject, "EditButton")[0]);
             Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "One", "Dot", "Five");
-            Assert.Equal("1.5<size=50%> (90 BPM)</size>", Find(speed.gameObject, "TextComponent")[0].GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal("1.5<size=50%> (90 BPM)</size>", FindAll(speed.gameObject, "TextComponent")[0].GetComponent<TMPro.TextMeshProUGUI>().text);
             Assert.Equal(1.5f, swing.swingsPerSecond);
             cuts = 0;
             EngineLoop.RunFrames(180);
@@ -322,12 +284,12 @@ namespace BelbeVo.Tests
             EditorState.DoFakeCut();
             Assert.Equal(0, cuts);
 
-            Click(Find(preview.GetComponentInChildren<ColorField>().gameObject, "ImageObject")[0]);
+            Click(FindAll(preview.GetComponentInChildren<ColorField>().gameObject, "ImageObject")[0]);
             var picker = Object.FindObjectsOfType<ColorPicker>().Single();
-            Click(Find(Field<SliderField>(picker, "_valueSlider").gameObject, "EditButton")[0]);
+            Click(FindAll(Field<SliderField>(picker, "_valueSlider").gameObject, "EditButton")[0]);
             Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "One");
             Assert.Equal(new Color(1f, 1f, 1f, 0.96f), Field<MeshRenderer>(swing, "bubble").material.GetColor(Shader.PropertyToID("_Color")));
-            Click(Find(picker.gameObject, "ApplyButton")[0]);
+            Click(FindAll(picker.gameObject, "ApplyButton")[0]);
             Assert.Equal(new Color(1f, 1f, 1f, 0.96f), MainPluginConfig.Editor.PreviewBackgroundColor.Value);
 
             Click(IconOf(Field<IconButton>(preview, "_colorButton")));
@@ -345,13 +307,13 @@ namespace BelbeVo.Tests
             Assert.True(EditorState.DriversPreviewActive.Value);
             Assert.False(handle.activeSelf);
 
-            Click(Find(Field<SliderField>(drivers, "_driverASlider").gameObject, "EditButton")[0]);
+            Click(FindAll(Field<SliderField>(drivers, "_driverASlider").gameObject, "EditButton")[0]);
             Assert.True(EditorState.DriversPreviewActive.Value);
             Enter(Object.FindObjectsOfType<NumberPicker>().Single(), "Dot", "Five");
             Assert.True(EditorState.DriversPreviewActive.Value);
             Assert.Equal(new Vector4(0.5f, 0f, 0f, 0f), blade.GetVector(Shader.PropertyToID("_DriverValues")));
 
-            Click(Find(drivers.gameObject, "CloseOnClick")[0]);
+            Click(FindAll(drivers.gameObject, "CloseOnClick")[0]);
             EngineLoop.RunFrame();
             Assert.False(EditorState.DriversPreviewActive.Value);
             Assert.True(handle.activeSelf);
@@ -361,15 +323,15 @@ namespace BelbeVo.Tests
 
             // Closed with the editor, the dialog shows again when the editor opens again.
             drivers = OpenDriversPreview(preview);
-            Click(Find(editor.gameObject, "ExitOnClick")[0]);
+            Click(FindAll(editor.gameObject, "ExitOnClick")[0]);
             Assert.False(EditorState.DriversPreviewActive.Value);
             OpenEditor();
             Assert.True(drivers.gameObject.activeInHierarchy);
             Assert.True(EditorState.DriversPreviewActive.Value);
 
             // The editor closed while a slider's number pad is open over the dialog.
-            Click(Find(Field<SliderField>(drivers, "_driverBSlider").gameObject, "EditButton")[0]);
-            Click(Find(editor.gameObject, "ExitOnClick")[0]);
+            Click(FindAll(Field<SliderField>(drivers, "_driverBSlider").gameObject, "EditButton")[0]);
+            Click(FindAll(editor.gameObject, "ExitOnClick")[0]);
             Assert.False(EditorState.DriversPreviewActive.Value);
             OpenEditor();
 
@@ -420,7 +382,7 @@ namespace BelbeVo.Tests
             Click(Rows(editor)[1].gameObject);
             EngineLoop.RunFrames(2);
             Assert.Equal("ixlanix.error", EditorState.SelectedConfig.Value.ModuleId);
-            Click(Find(OpenSaveDialog(editor).gameObject, "SaveOnClick")[0]);
+            Click(FindAll(OpenSaveDialog(editor).gameObject, "SaveOnClick")[0]);
             var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(ModFolder, "Presets", "Mine.json")));
             Assert.True(Newtonsoft.Json.Linq.JToken.DeepEquals(Newtonsoft.Json.Linq.JObject.Parse(unknown), saved["Modules"][1]));
         }
@@ -431,17 +393,17 @@ namespace BelbeVo.Tests
             var editor = OpenEditor();
             var bar = editor.GetComponentInChildren<BottomMiddlePanel>().gameObject;
             var screen = editor.GetComponentInParent<FloatingScreen>().transform;
-            var label = Find(bar, "ScaleButton")[0].GetComponentInChildren<TMPro.TextMeshProUGUI>();
-            Click(Find(bar, "ScaleButton")[0]);
+            var label = FindAll(bar, "ScaleButton")[0].GetComponentInChildren<TMPro.TextMeshProUGUI>();
+            Click(FindAll(bar, "ScaleButton")[0]);
             var picker = Object.FindObjectsOfType<NumberPicker>().Single();
-            Click(Find(picker.gameObject, "ClearOnClick")[0]);
-            Click(Find(picker.gameObject, "DotOnClick")[0]);
-            Click(Find(picker.gameObject, "SevenOnClick")[0]);
+            Click(FindAll(picker.gameObject, "ClearOnClick")[0]);
+            Click(FindAll(picker.gameObject, "DotOnClick")[0]);
+            Click(FindAll(picker.gameObject, "SevenOnClick")[0]);
             EngineLoop.RunFrame();
             Assert.Equal("0.7", label.text);
             Assert.Equal(0.014f, screen.localScale.x, 5);
 
-            Click(Find(picker.gameObject, "CancelOnClick")[0]);
+            Click(FindAll(picker.gameObject, "CancelOnClick")[0]);
             EngineLoop.RunFrame();
             Assert.Equal("1", label.text);
             Assert.Equal(0.014f, screen.localScale.x, 5);
@@ -453,7 +415,7 @@ namespace BelbeVo.Tests
         /// </summary>
         private EditorScreenViewController OpenEditor()
         {
-            Click(Find(_tab, "EditButton")[0]);
+            Click(FindAll(_tab, "EditButton")[0]);
             EngineLoop.RunFrames(2);
             return EditorScreen;
         }
@@ -473,7 +435,7 @@ namespace BelbeVo.Tests
         /// </summary>
         private static void Rename(EditorScreenViewController editor, string name)
         {
-            Click(Find(editor.tabsPanel.gameObject, "Module")[0]);
+            Click(FindAll(editor.tabsPanel.gameObject, "Module")[0]);
             EngineLoop.RunFrame();
             Type(editor.settingsPanel.GetComponentsInChildren<StringField>().Single(), name);
         }
@@ -487,7 +449,7 @@ namespace BelbeVo.Tests
 
         private static SavePresetDialog OpenSaveDialog(EditorScreenViewController editor)
         {
-            Click(Find(editor.GetComponentInChildren<BottomLeftPanel>().gameObject, "SaveOnClick")[0]);
+            Click(FindAll(editor.GetComponentInChildren<BottomLeftPanel>().gameObject, "SaveOnClick")[0]);
             EngineLoop.RunFrame();
             return Object.FindObjectsOfType<SavePresetDialog>().Single();
         }
@@ -497,9 +459,9 @@ namespace BelbeVo.Tests
         /// </summary>
         private static void Type(StringField field, string text)
         {
-            Click(Find(field.gameObject, "ValueButton")[0]);
-            Find(field.gameObject, "KeyboardText")[0].GetComponent<TMPro.TextMeshProUGUI>().text = text;
-            Click(Find(field.gameObject, "Enter")[0]);
+            Click(FindAll(field.gameObject, "ValueButton")[0]);
+            FindAll(field.gameObject, "KeyboardText")[0].GetComponent<TMPro.TextMeshProUGUI>().text = text;
+            Click(FindAll(field.gameObject, "Enter")[0]);
         }
 
         /// <summary>
@@ -507,25 +469,20 @@ namespace BelbeVo.Tests
         /// </summary>
         private static void Enter(NumberPicker picker, params string[] keys)
         {
-            Click(Find(picker.gameObject, "ClearOnClick")[0]);
-            foreach (var key in keys) Click(Find(picker.gameObject, key + "OnClick")[0]);
-            Click(Find(picker.gameObject, "ApplyButton")[0]);
+            Click(FindAll(picker.gameObject, "ClearOnClick")[0]);
+            foreach (var key in keys) Click(FindAll(picker.gameObject, key + "OnClick")[0]);
+            Click(FindAll(picker.gameObject, "ApplyButton")[0]);
             EngineLoop.RunFrame();
         }
 
         private static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
-        private static GameObject IconOf(IconButton button) => Find(button.gameObject, "ImageComponent")[0];
+        private static GameObject IconOf(IconButton button) => FindAll(button.gameObject, "ImageComponent")[0];
 
         private static EditorScreenViewController EditorScreen => Object.FindObjectsOfType<EditorScreenViewController>().Single();
 
         private static PreviewScreenViewController PreviewScreen => Object.FindObjectsOfType<PreviewScreenViewController>().Single();
 
-        private static System.Collections.Generic.List<GameObject> Find(GameObject root, string name) =>
-            root.GetComponentsInChildren<Transform>(true).Where(t => t.name == name).Select(t => t.gameObject).ToList();
-
-        private static void Click(GameObject target) =>
-            ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.pointerClickHandler);
     }
 }

@@ -26,7 +26,7 @@ namespace BelbeVo.Tests
     /// The module editor tabs, driven through the preset editor of a running menu: fields are found
     /// by their type and label and edited with clicks, as the player does.
     /// </summary>
-    public class ModuleTabsTests : HostTest
+    public class ModuleTabsTests : MenuTest
     {
         private static readonly string[] ModuleIds =
         {
@@ -458,28 +458,9 @@ namespace BelbeVo.Tests
         /// </summary>
         private void InEditor(Action body)
         {
-            var plugin = StartPlugin(@"{""Global"": {}, ""Editor"": {}, ""LeftSaber"": [{}], ""RightSaber"": [{}]}");
-            var app = SceneContext.Run<PCAppInit>("App", null, init => init.vrPlatformSDK = VRPlatformSDK.OpenVR);
-            Object.DontDestroyOnLoad(app);
-            try
-            {
-                EngineLoop.LoadScene("MainMenu");
-                SceneContext.Run<MainSettingsMenuViewControllersInstaller>("Menu", app);
-                EngineLoop.RunFrames(5);
-                var exceptions = EngineLoop.Exceptions.Count;
-                OpenEditor();
-                body();
-                Assert.Equal(exceptions, EngineLoop.Exceptions.Count);
-            }
-            finally
-            {
-                CloseEditor();
-                EngineLoop.LoadScene("Empty");
-                Object.DestroyImmediate(app.gameObject);
-                InputDevices.Disconnect(XRNode.LeftHand);
-                InputDevices.Disconnect(XRNode.RightHand);
-                plugin.Exit();
-            }
+            StartMenu(@"{""Global"": {}, ""Editor"": {}, ""LeftSaber"": [{}], ""RightSaber"": [{}]}");
+            OpenEditor();
+            body();
         }
 
         /// <summary>
@@ -490,8 +471,6 @@ namespace BelbeVo.Tests
             PresetEditor.OpenEditor("None");
             EngineLoop.RunFrames(2);
         }
-
-        private static void CloseEditor() => PresetEditor.CloseEditor();
 
         /// <summary>
         /// One module of each kind, in the order of ModuleIds; the last is an entry that failed to load.
@@ -602,9 +581,6 @@ namespace BelbeVo.Tests
 
         private static GameObject Slider(GameObject modal, string label) => FieldIn(modal, "SliderField", label);
 
-        private static GameObject Find(GameObject root, string name) =>
-            root.GetComponentsInChildren<Transform>().Select(t => t.gameObject).First(go => go.name == name);
-
         private static GameObject Modal<T>() where T : Component => Object.FindObjectsOfType<T>().Single().gameObject;
 
         /// <summary>
@@ -622,8 +598,5 @@ namespace BelbeVo.Tests
             }
             Click(Find(picker, "ApplyButton"));
         }
-
-        private static void Click(GameObject target) =>
-            ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.pointerClickHandler);
     }
 }

@@ -26,20 +26,16 @@ namespace BelbeVo.Tests
     /// The mod's tab in the menu, driven by clicks as the game sends them. Each test starts the
     /// plug-in, the app and the menu, and Dispose takes them down again.
     /// </summary>
-    public class TabTests : HostTest, IDisposable
+    public class TabTests : MenuTest
     {
         private const string BladePreset = @"{""Version"": 1, ""LocalTransform"": {}, ""Modules"": [{""ModuleId"": ""ixlanix.blur-saber"", ""Version"": 1, ""Config"": {}}]}";
         private const string OneGroupPerHand = @"{""LeftSaber"": [{}], ""RightSaber"": [{}]}";
 
-        private readonly int _exceptions = EngineLoop.Exceptions.Count;
-        private LoadedPlugin _plugin;
-        private SceneContext _app;
-        private SceneContext _menu;
 
         [Fact]
         public void TabShowsTheSabersPageSwitchesPagesReloadsAndSavesOnClose()
         {
-            var tab = StartMenu(@"{""LeftSaber"": [{""PresetId"": ""Other""}], ""RightSaber"": []}");
+            var tab = StartTab(@"{""LeftSaber"": [{""PresetId"": ""Other""}], ""RightSaber"": []}");
             var settings = tab.GetComponentInChildren<GlobalSettingsPanel>(true).gameObject;
             var sabers = tab.GetComponentInChildren<SabersSettingsPanel>(true).gameObject;
 
@@ -72,7 +68,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void ErrorPageShowsWhenThePluginFailsAndStays()
         {
-            var tab = StartMenu(OneGroupPerHand);
+            var tab = StartTab(OneGroupPerHand);
             try
             {
                 PluginState.BoolValue.SetValue(false, this);
@@ -96,7 +92,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void SettingsPageEditsThePreferencesAndOpensTheCredits()
         {
-            var tab = StartMenu(OneGroupPerHand);
+            var tab = StartTab(OneGroupPerHand);
             Click(Find(tab, "SettingsButton"));
             var page = tab.GetComponentInChildren<GlobalSettingsPanel>();
             var left = MenuSaber(SaberType.SaberA);
@@ -137,7 +133,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void MotionSmoothingModalPreviewsAppliesAndCancels()
         {
-            var tab = StartMenu(@"{""Global"": {""Smoothing"": {""positional"": 0.5}}, ""LeftSaber"": [], ""RightSaber"": []}");
+            var tab = StartTab(@"{""Global"": {""Smoothing"": {""positional"": 0.5}}, ""LeftSaber"": [], ""RightSaber"": []}");
             Click(Find(tab, "SettingsButton"));
             var smoothing = MainPluginConfig.Global.Smoothing;
 
@@ -157,7 +153,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void SabersPageAddsDeletesAndChoosesPresetsPerHand()
         {
-            var tab = StartMenu(@"{""LeftSaber"": [], ""RightSaber"": []}");
+            var tab = StartTab(@"{""LeftSaber"": [], ""RightSaber"": []}");
             var hands = new[] { (MainPluginConfig.LeftHandConfig.PresetGroups, SaberType.SaberA), (MainPluginConfig.RightHandConfig.PresetGroups, SaberType.SaberB) };
             for (var hand = 0; hand < 2; hand++)
             {
@@ -192,7 +188,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void GroupColourReachesTheMenuSaberAndShowsLiveOnItsButton()
         {
-            var tab = StartMenu(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");
+            var tab = StartTab(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");
             var group = tab.GetComponentInChildren<ModuleGroupPanel>();
             var colorButton = Parts<IconButton>(group)[1].GetComponentInChildren<ClickableImage>();
             var saberGroup = MenuSaber(SaberType.SaberA).GetComponentInChildren<ModuleGroupController>(true);
@@ -203,7 +199,7 @@ namespace BelbeVo.Tests
             for (var i = 0; i < 3; i++) Click(Find(picker, "TypeButton"));
             Assert.Equal("Type: NotesColor", Text(Find(picker, "TypeButton")));
             Click(Find(picker, "ApplyButton"));
-            _app.Container.Resolve<PlayerDataModel>().playerData.colorSchemesSettings.selectedColorScheme = new ColorScheme(Color.green, Color.blue);
+            App.Container.Resolve<PlayerDataModel>().playerData.colorSchemesSettings.selectedColorScheme = new ColorScheme(Color.green, Color.blue);
             EngineLoop.RunFrames(2);
 
             Assert.Equal(ColorTransformType.NotesColor, MainPluginConfig.LeftHandConfig.PresetGroups.Items[0].ColorSettings.Value.type);
@@ -214,7 +210,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void GroupTweaksTakeSlidersAndTheNumberPadWithinTheirBounds()
         {
-            var tab = StartMenu(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");
+            var tab = StartTab(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");
             var tweaks = MainPluginConfig.LeftHandConfig.PresetGroups.Items[0].Tweaks;
             var blade = MenuSaber(SaberType.SaberA).GetComponentInChildren<MeshFilter>(true);
             var width = blade.mesh.vertices.Max(vertex => vertex.x);
@@ -254,7 +250,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void GroupVisibilityTogglesReachTheMenuSaber()
         {
-            var tab = StartMenu(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");
+            var tab = StartTab(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");
             var config = MainPluginConfig.LeftHandConfig.PresetGroups.Items[0];
             var toggles = tab.GetComponentInChildren<ModuleGroupToggles>();
             var saber = MenuSaber(SaberType.SaberA);
@@ -285,9 +281,9 @@ namespace BelbeVo.Tests
         [Fact]
         public void MenuSabersFloatOnTheSabersPageGoInHandAndHideForTheEditor()
         {
-            var tab = StartMenu(OneGroupPerHand);
+            var tab = StartTab(OneGroupPerHand);
             var left = MenuSaber(SaberType.SaberA).gameObject;
-            var player = _menu.Container.Resolve<MenuPlayerController>();
+            var player = Menu.Container.Resolve<MenuPlayerController>();
             var leftHandle = player.leftController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>();
             var rightHandle = player.rightController.transform.Find("MenuHandle/Normal").GetComponent<MeshRenderer>();
             Assert.True(left.activeInHierarchy);
@@ -314,7 +310,7 @@ namespace BelbeVo.Tests
             Assert.True(left.activeInHierarchy);
             Assert.Equal((false, false), (leftHandle.enabled, rightHandle.enabled));
 
-            _app.Container.Resolve<PlayerDataModel>().playerData.colorSchemesSettings.selectedColorScheme = new ColorScheme(Color.green, Color.magenta);
+            App.Container.Resolve<PlayerDataModel>().playerData.colorSchemesSettings.selectedColorScheme = new ColorScheme(Color.green, Color.magenta);
             EngineLoop.RunFrame();
             Assert.Equal((Color.green.linear, Color.magenta.linear), (PluginState.LeftNotesColor.Value, PluginState.RightNotesColor.Value));
         }
@@ -322,7 +318,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void ModalOverAModalReturnsToItAndCancelRestoresTheOpeningValue()
         {
-            var tab = StartMenu(@"{""Global"": {""Smoothing"": {""positional"": 0.5, ""rotational"": 0.25}}, ""LeftSaber"": [], ""RightSaber"": []}");
+            var tab = StartTab(@"{""Global"": {""Smoothing"": {""positional"": 0.5, ""rotational"": 0.25}}, ""LeftSaber"": [], ""RightSaber"": []}");
             var smoothing = MainPluginConfig.Global.Smoothing;
             Click(Find(tab, "SettingsButton"));
             Click(Find(tab, "SmoothingOnClick"));
@@ -350,7 +346,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void StorageBrowserPreviewsRemovesAndCancelsPresets()
         {
-            var tab = StartMenu(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");
+            var tab = StartTab(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");
             var presetId = MainPluginConfig.LeftHandConfig.PresetGroups.Items[0].PresetId;
             File.WriteAllText(Path.Combine(ModFolder, "Presets", "Other.json"), BladePreset);
 
@@ -377,7 +373,7 @@ namespace BelbeVo.Tests
         [Fact]
         public void NumberPadKeepsToTheBoundsAndDecimalsOfItsField()
         {
-            var tab = StartMenu(OneGroupPerHand);
+            var tab = StartTab(OneGroupPerHand);
             var colorSettings = MainPluginConfig.LeftHandConfig.PresetGroups.Items[0].ColorSettings;
             Click(Parts<IconButton>(tab.GetComponentInChildren<ModuleGroupPanel>())[1]);
             var picker = Modal<ColorTransformPicker>().gameObject;
@@ -403,19 +399,23 @@ namespace BelbeVo.Tests
         [Fact]
         public void MenuSabersStayFloatingWithoutAHeadset()
         {
-            StartMenu(OneGroupPerHand, @"{""InMenu"": true}", VRPlatformSDK.Unknown);
+            StartTab(OneGroupPerHand, @"{""InMenu"": true}", VRPlatformSDK.Unknown);
             var left = MenuSaber(SaberType.SaberA).gameObject;
 
             Assert.Equal("BelbeVo.LeftSaberPreview", left.transform.parent.name);
             Assert.True(left.activeInHierarchy);
-            Assert.True(_menu.Container.Resolve<MenuPlayerController>().leftController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>().enabled);
+            Assert.True(Menu.Container.Resolve<MenuPlayerController>().leftController.transform.Find("MenuHandle/Glowing").GetComponent<MeshRenderer>().enabled);
         }
 
         [Fact]
         public void RunningTheMenuAgainKeepsTheOneTabWithItsPages()
         {
-            var tab = StartMenu(OneGroupPerHand);
-            for (var i = 0; i < 3; i++) Assert.Same(tab, OpenMenu());
+            var tab = StartTab(OneGroupPerHand);
+            for (var i = 0; i < 3; i++)
+            {
+                OpenMenu();
+                Assert.Same(tab, OpenTab());
+            }
 
             Assert.Equal(2, tab.GetComponentsInChildren<ModuleGroupPanel>().Length);
             Click(Find(tab, "AddButton"));
@@ -475,52 +475,13 @@ namespace BelbeVo.Tests
             Click(part.GetComponentInChildren<IPointerClickHandler>(true) is Component target ? target.gameObject : part.gameObject);
 
         /// <summary>
-        /// Starts the plug-in over the given configs and the preset "Mine" (a blur blade), then the
-        /// app (on a headset unless told otherwise), then opens the menu and the mod's tab on the
-        /// page it starts on.
+        /// Starts the plug-in over the given configs and the preset "Mine" (a blur blade), the app and
+        /// the menu, and opens the mod's tab on the page it starts on.
         /// </summary>
-        private GameObject StartMenu(string mainConfig, string preferences = null, VRPlatformSDK platform = VRPlatformSDK.OpenVR)
+        private GameObject StartTab(string mainConfig, string preferences = null, VRPlatformSDK platform = VRPlatformSDK.OpenVR)
         {
-            if (Directory.Exists(ModFolder)) Directory.Delete(ModFolder, true);
-            Directory.CreateDirectory(Path.Combine(ModFolder, "Presets"));
-            File.WriteAllText(Path.Combine(ModFolder, "Presets", "Mine.json"), BladePreset);
-            File.WriteAllText(Path.Combine(ModFolder, "MainConfig.json"), mainConfig);
-            if (preferences != null) File.WriteAllText(Path.Combine(ModFolder, "Preferences.json"), preferences);
-            _plugin = PluginLoader.Start(typeof(Plugin).Assembly);
-            _app = SceneContext.Run<PCAppInit>("App", null, init => init.vrPlatformSDK = platform);
-            Object.DontDestroyOnLoad(_app);
-            PluginState.PageIndex.SetValue(1, this);
-            return OpenMenu();
+            StartMenu(mainConfig, preferences, platform, ("Mine", BladePreset));
+            return OpenTab();
         }
-
-        private GameObject OpenMenu()
-        {
-            EngineLoop.LoadScene("MainMenu");
-            _menu = SceneContext.Run<MainSettingsMenuViewControllersInstaller>("Menu", _app);
-            var tab = GameplaySetup.instance.OpenTab(ModPanelUIHelper.TabName);
-            EngineLoop.RunFrames(5);
-            return tab;
-        }
-
-        /// <summary>
-        /// Leaves the menu and quits; the tab and its host go too, as the next test starts the
-        /// plug-in over other files.
-        /// </summary>
-        public void Dispose()
-        {
-            GameplaySetup.instance.Close();
-            GameplaySetup.instance.RemoveTab(ModPanelUIHelper.TabName);
-            Object.DestroyImmediate(ModPanelUI.instance.gameObject);
-            EngineLoop.LoadScene("Empty");
-            if (_app != null) Object.DestroyImmediate(_app.gameObject);
-            _plugin?.Exit();
-            Assert.Empty(EngineLoop.Exceptions.Skip(_exceptions));
-        }
-
-        private static GameObject Find(GameObject root, string name) =>
-            root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
-
-        private static void Click(GameObject target) =>
-            ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.pointerClickHandler);
     }
 }
