@@ -1,7 +1,8 @@
 // The start: plays the host's part. It points the game's UserData folder at a folder (the first
 // argument, or ./UserData; a main config with one preset group per hand is written there when it has
 // none), loads BelbeVo.dll the way the mod loader does, starts the game's app on a headset, opens the
-// menu, the mod's tab and the preset editor, plays one level and quits. The log goes to the console.
+// menu, the mod's tab and the preset editor (a preset with a blur saber and sparks is made, saved and
+// given to the left hand), plays one level, returns to the menu and quits. The log goes to the console.
 using System;
 using System.IO;
 using System.Linq;
@@ -9,6 +10,7 @@ using System.Reflection;
 using BeatSaberMarkupLanguage.GameplaySetup;
 using BelbeVo;
 using BelbeVo.UI;
+using BelbeVo.UI.Dialogs;
 using IPA.Loader;
 using IPA.Utilities;
 using UnityEngine;
@@ -58,8 +60,9 @@ internal static class Program
 
     /// <summary>
     /// The menu: the mod's postfix on its installer adds the mod's tab, the editor's two screens and
-    /// the menu sabers. The tab opens; its first group's Edit button opens the editor, whose Exit
-    /// button closes it.
+    /// the menu sabers. The tab opens; the left group's Edit button opens the editor on a new preset,
+    /// which gets a blur saber and sparks and is saved as "Example"; Exit closes the editor, and the
+    /// left group takes the preset from the preset browser. Closing the tab saves the configs.
     /// </summary>
     private static void Menu(SceneContext app)
     {
@@ -81,11 +84,41 @@ internal static class Program
                           $"Edit button {(Find(tab, "EditButton")[0].GetComponent<Button>().interactable ? "enabled" : "disabled")}, " +
                           $"left stock handle {(handle.enabled ? "shown" : "hidden")}");
 
+        foreach (var module in new[] { "Blur Saber", "Sparks VFX" })
+        {
+            Click(Find(editor.gameObject, "AddModuleOnClick")[0]);
+            EngineLoop.RunFrame();
+            ClickCell(Object.FindObjectsOfType<AddModuleDialog>()[0].gameObject, module);
+            EngineLoop.RunFrames(2);
+        }
+        Console.WriteLine("Editor modules: " + string.Join(", ", EditorState.GroupConfig.ModuleConfigs.Items.Select(config => config.DisplayName)));
+
+        Click(Find(editor.gameObject, "SaveOnClick")[0]);
+        EngineLoop.RunFrame();
+        var saveDialog = Object.FindObjectsOfType<SavePresetDialog>()[0].gameObject;
+        Click(Find(saveDialog, "ValueButton")[0]);
+        Find(saveDialog, "KeyboardText")[0].GetComponent<TMPro.TextMeshProUGUI>().text = "Example";
+        Click(Find(saveDialog, "Enter")[0]);
+        Click(Find(saveDialog, "SaveOnClick")[0]);
+        EngineLoop.RunFrame();
+        Console.WriteLine("Saved presets: " + string.Join(", ", Directory.GetFiles(Path.Combine(UnityGame.UserDataPath, "BelbeVo", "Presets")).Select(Path.GetFileName)));
+
         Click(Find(editor.gameObject, "ExitOnClick")[0]);
         EngineLoop.RunFrames(2);
         Console.WriteLine($"Editor closed: editor screen {(editor.gameObject.activeInHierarchy ? "shown" : "hidden")}, left stock handle {(handle.enabled ? "shown" : "hidden")}");
+
+        Click(Find(tab, "PresetButton")[0]);
+        EngineLoop.RunFrame();
+        var browser = Object.FindObjectsOfType<StorageBrowser>()[0].gameObject;
+        ClickCell(browser, "Example");
+        Click(Find(browser, "ApplyButton")[0]);
+        EngineLoop.RunFrames(2);
+        Console.WriteLine($"Left group's preset: {MainPluginConfig.LeftHandConfig.PresetGroups.Items[0].PresetId.Value}");
         GameplaySetup.instance.Close();
     }
+
+    private static void ClickCell(GameObject list, string text) =>
+        Click(list.GetComponentsInChildren<HMUI.SimpleTextTableCell>().First(cell => cell.text == text).gameObject);
 
     private static System.Collections.Generic.List<GameObject> Find(GameObject root, string name) =>
         root.GetComponentsInChildren<Transform>(true).Where(t => t.name == name).Select(t => t.gameObject).ToList();
@@ -113,9 +146,11 @@ internal static class Program
         Console.WriteLine($"Level: {Children(level)}");
         foreach (var saber in new[] { sabers.leftSaber, sabers.rightSaber })
         {
-            var groups = saber.GetComponentInChildren<ZenroRexController>().GetComponentsInChildren<ModuleGroupController>().Length;
+            var modSaber = saber.GetComponentInChildren<ZenroRexController>();
+            var modules = string.Join(", ", modSaber.GetComponentsInChildren<IModuleManager>().Select(manager => manager.GetType().Name));
             var stockBlade = saber.GetComponentInChildren<SaberModelController>().GetComponentInChildren<Renderer>();
-            Console.WriteLine($"{saber.name}: {groups} preset group(s) on the mod's saber, stock blade {(stockBlade.enabled ? "shown" : "hidden")}");
+            Console.WriteLine($"{saber.name}: {modSaber.GetComponentsInChildren<ModuleGroupController>().Length} preset group(s) on the mod's saber " +
+                              $"({(modules.Length > 0 ? modules : "no modules")}), stock blade {(stockBlade.enabled ? "shown" : "hidden")}");
         }
 
         var cuts = 0;
@@ -160,8 +195,14 @@ internal static class Program
         PrintDrivers("After a miss");
 
         EngineLoop.LoadScene("MainMenu");
-        EngineLoop.RunFrame();
-        PrintDrivers("After the level");
+        SceneContext.Run<MainSettingsMenuViewControllersInstaller>("MenuSceneContext", app);
+        EngineLoop.RunFrames(5);
+        PrintDrivers("Back in the menu");
+        var tab = GameplaySetup.instance.OpenTab("BelbeVo");
+        EngineLoop.RunFrames(5);
+        Console.WriteLine($"The tab shows {tab.GetComponentsInChildren<ModuleGroupPanel>().Length} preset group(s) again, " +
+                          $"beside {Object.FindObjectsOfType<ZenroRexController>().Count(saber => !saber.EditorSaber)} menu saber(s)");
+        GameplaySetup.instance.Close();
     }
 
     private static string Children(Component context) =>
