@@ -1,4 +1,5 @@
 using System.Reflection;
+using UnityEngine;
 
 namespace BelbeVo.UI.Attributes
 {
@@ -21,8 +22,13 @@ namespace BelbeVo.UI.Attributes
             GetInputContext(host, fieldInfo, out NumberInputContext context, out ISolvarenUIListener stateListener);
             host.RegisterStateListener(stateListener);
 
-            NumberField field = SolvarenUIComponentV2.Instantiate<NumberField>(container.Root);
-            field.ManualInit(container.Root);
+            CreateField(container.Root, context);
+        }
+
+        protected virtual void CreateField(Transform root, NumberInputContext context)
+        {
+            NumberField field = SolvarenUIComponentV2.Instantiate<NumberField>(root);
+            field.ManualInit(root);
             field.SetContext(context);
         }
 
