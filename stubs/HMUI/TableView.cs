@@ -25,7 +25,6 @@ namespace HMUI
         public event Action<TableView, int> didSelectCellWithIdxEvent;
 
         public IDataSource dataSource { get; private set; }
-        public IReadOnlyList<TableCell> visibleCells => _visibleCells;
 
         public void SetDataSource(IDataSource newDataSource, bool reloadData)
         {

@@ -26,7 +26,6 @@ namespace IPA.Logging
 
         public void Debug(string message) => Write("DEBUG", message);
         public void Info(string message) => Write("INFO", message);
-        public void Warn(string message) => Write("WARN", message);
         public void Error(string message) => Write("ERROR", message);
         public void Critical(string message) => Write("CRITICAL", message);
     }

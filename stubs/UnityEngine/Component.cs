@@ -141,13 +141,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopCoroutine(Coroutine coroutine)
-        {
-            if (coroutine == null) return;
-            coroutine.Stop();
-            _coroutines.Remove(coroutine);
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var coroutine in _coroutines) coroutine.Stop();

@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name { get; }
-        public bool IsValid() => _handle != 0;
         public GameObject[] GetRootGameObjects() => EngineLoop.RootsOf(this);
 
         public bool Equals(Scene other) => _handle == other._handle;

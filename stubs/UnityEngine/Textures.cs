@@ -30,7 +30,6 @@ namespace UnityEngine
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     public class Texture2D : Texture
