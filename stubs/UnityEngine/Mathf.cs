@@ -40,7 +40,6 @@ namespace UnityEngine
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static float SmoothStep(float from, float to, float t)
         {
             t = Clamp01(t);
@@ -48,6 +47,5 @@ namespace UnityEngine
             return to * t + from * (1f - t);
         }
 
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
     }
 }
