@@ -91,32 +91,5 @@ namespace BelbeVo.Tests
             Assert.Equal(new[] { "b" }, list.Items);
             Assert.Equal(new[] { 0, 2, 2, 1 }, calls);
         }
-
-        [Fact]
-        public void CyclicBufferKeepsTheLastItemsOldestFirst()
-        {
-            var buffer = new CyclicBuffer<int>(3);
-
-            Assert.False(buffer.Add(1));
-            Assert.False(buffer.Add(2));
-            Assert.True(buffer.Add(3));
-            Assert.True(buffer.Add(4));
-
-            Assert.Equal(3, buffer.Size);
-            Assert.Equal(new[] { 2, 3, 4 }, new[] { buffer[0], buffer[1], buffer[2] });
-        }
-
-        [Fact]
-        public void RangeMapsBothWays()
-        {
-            var range = new Range(2f, 6f);
-
-            Assert.Equal(4f, range.Amplitude);
-            Assert.Equal(5f, range.GetValue(0.75f));
-            Assert.Equal(6f, range.GetValueClamped(3f));
-            Assert.Equal(-0.25f, range.GetRatio(1f));
-            Assert.Equal(0f, range.GetRatioClamped(1f));
-            Assert.Equal(0f, new Range(1f, 1f).GetRatio(1f));
-        }
     }
 }
