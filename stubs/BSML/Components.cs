@@ -1,5 +1,5 @@
 // Stand-in for BSML's components: clickable images and texts (a pointer click raises OnClickEvent;
-// hovering shows the highlight colour), the list's table data, whose cells are simple text cells, and
+// hovering an image shows its highlight colour), the list's table data, whose cells are simple text cells, and
 // the modal keyboard.
 using System;
 using System.Collections.Generic;
@@ -55,49 +55,17 @@ namespace BeatSaberMarkupLanguage.Components
         private void UpdateHighlight() => color = _isHighlighted ? _highlightColor : _defaultColor;
     }
 
-    public class ClickableText : TextMeshProUGUI, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
+    public class ClickableText : TextMeshProUGUI, IPointerClickHandler
     {
-        private Color _defaultColor = Color.white;
-        private Color _highlightColor = new Color(0.6f, 0.8f, 1f, 1f);
-        private bool _isHighlighted;
-
         public event Action<PointerEventData> OnClickEvent;
 
         public Color DefaultColor
         {
-            get => _defaultColor;
-            set
-            {
-                _defaultColor = value;
-                UpdateHighlight();
-            }
-        }
-
-        public Color HighlightColor
-        {
-            get => _highlightColor;
-            set
-            {
-                _highlightColor = value;
-                UpdateHighlight();
-            }
+            get => color;
+            set => color = value;
         }
 
         public void OnPointerClick(PointerEventData eventData) => OnClickEvent?.Invoke(eventData);
-
-        public void OnPointerEnter(PointerEventData eventData)
-        {
-            _isHighlighted = true;
-            UpdateHighlight();
-        }
-
-        public void OnPointerExit(PointerEventData eventData)
-        {
-            _isHighlighted = false;
-            UpdateHighlight();
-        }
-
-        private void UpdateHighlight() => color = _isHighlighted ? _highlightColor : _defaultColor;
     }
 
     public class CustomListTableData : MonoBehaviour, TableView.IDataSource
