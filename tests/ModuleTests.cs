@@ -162,6 +162,24 @@ namespace BelbeVo.Tests
         }
 
         [Fact]
+        public void ParticlesStayLinkedForTheLinkDurationInSeconds()
+        {
+            var controller = new BufferedSpawnController(1) { MinimalLifetime = 2f, MaximalLifetime = 2f, SpawningPeriod = 0.5f };
+            var saber = new GameObject("Saber").transform;
+            var data = new BufferedSpawnController.CPUParticleData[1];
+            controller.Spawn(1f);
+            var states = new[] { 0f, 0.25f, 0.75f }.Select(time =>
+            {
+                controller.Update(saber, Vector4.zero, time);
+                controller.CPUDataBuffer.GetData(data);
+                return data[0].state;
+            }).ToArray();
+            Assert.Equal(new[] { 10, 1, 2 }, states);
+            Assert.Equal(0.375f, data[0].lifetime);
+            controller.Dispose();
+        }
+
+        [Fact]
         public void DriversMapAndSmoothTheirValues()
         {
             var plugin = StartPlugin(@"{""LeftSaber"": [], ""RightSaber"": []}");

@@ -174,9 +174,8 @@ namespace BelbeVo.ParticleSystems
                 return;
             }
 
-            // A particle counts as Spawning during the early part of its life, while its
-            // normalized age is below SpawningPeriod.
-            particleData.state = particleData.lifetime < SpawningPeriod ? Spawning : Spawned;
+            // A particle counts as Spawning during the first SpawningPeriod seconds of its life.
+            particleData.state = currentTime - _lifetimeCounters[particleIndex].SpawnTime < SpawningPeriod ? Spawning : Spawned;
         }
         
         public struct CPUParticleData

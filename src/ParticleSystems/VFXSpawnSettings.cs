@@ -9,8 +9,8 @@ namespace BelbeVo.ParticleSystems
     public struct VFXSpawnSettings
     {
         /// <summary>
-        /// Lifetimes are in seconds; SpawningPeriod is compared with normalized age (0 to 1), not
-        /// with seconds.
+        /// Lifetimes and SpawningPeriod are in seconds; SpawningPeriod is compared with the time
+        /// since the particle spawned.
         /// </summary>
         [JsonConstructor]
         public VFXSpawnSettings(int a)
