@@ -374,8 +374,7 @@ namespace BelbeVo.Tests
             Click(Find(picker, "DefaultOnClick"));
             Assert.Equal("None", Find(FieldIn(picker, "EnumField", "Driver Type"), "ValueButton").GetComponentInChildren<TextMeshProUGUI>().text);
             Click(Find(picker, "CancelOnClick"));
-            Assert.Equal(DriverValueType.None, Drivers(config)[1].valueType);
-            Assert.Equal(1f, Drivers(config)[1].mappings.valueTo);
+            Assert.Equal((DriverValueType.Combo, 10f), (Drivers(config)[1].valueType, Drivers(config)[1].mappings.valueTo));
         });
 
         [Fact]

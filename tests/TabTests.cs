@@ -248,6 +248,20 @@ namespace BelbeVo.Tests
         }
 
         [Fact]
+        public void CancelAfterTheNumberPadsMaxReturnsToTheOpeningValue()
+        {
+            var tab = StartTab(@"{""LeftSaber"": [{""PresetId"": ""Mine"", ""Tweaks"": {""blurMultiplier"": 3.5}}], ""RightSaber"": []}");
+            var tweaks = MainPluginConfig.LeftHandConfig.PresetGroups.Items[0].Tweaks;
+            Click(Parts<IconButton>(tab.GetComponentInChildren<ModuleGroupPanel>())[2]);
+            Click(Find(Modal<TweaksPicker>().GetComponentsInChildren<SliderField>()[1].gameObject, "EditButton"));
+
+            Click(Find(Modal<NumberPicker>().gameObject, "MaxText"));
+            Assert.Equal(10f, tweaks.Value.blurMultiplier);
+            Click(Find(Modal<NumberPicker>().gameObject, "CancelOnClick"));
+            Assert.Equal(3.5f, tweaks.Value.blurMultiplier);
+        }
+
+        [Fact]
         public void GroupVisibilityTogglesReachTheMenuSaber()
         {
             var tab = StartTab(@"{""LeftSaber"": [{""PresetId"": ""Mine""}], ""RightSaber"": []}");

@@ -40,17 +40,13 @@ namespace BelbeVo.UI
         protected virtual void OnValueChanged(TV value, ObservableValueState state) {}
 
         /// <summary>
-        /// With overrideOriginalValue the value also becomes the one Cancel returns to, and the modal
-        /// hears the change itself, so its fields show it.
+        /// With overrideOriginalValue the modal also hears the change itself, so its fields show it;
+        /// Cancel still returns to the value the modal was opened with.
         /// </summary>
         protected void PreviewValue(TV value, bool overrideOriginalValue = false)
         {
             Context.PreviewValue(value, this);
-            if (overrideOriginalValue)
-            {
-                _originalValue = value;
-                OnValueChanged(value, ObservableValueState.Preview);
-            }
+            if (overrideOriginalValue) OnValueChanged(value, ObservableValueState.Preview);
         }
 
         public override void Interrupt()

@@ -214,8 +214,6 @@ namespace BelbeVo.UI {
         [UIAction("DefaultOnClick")]
         [UsedImplicitly]
         private void DefaultOnClick() {
-            // Resets to DriverSettings.None and also replaces the original value, so cancelling
-            // afterwards does not bring back the earlier settings.
             PreviewValue(DriverSettings.None, overrideOriginalValue: true);
         }
 

@@ -243,8 +243,8 @@ namespace BelbeVo.UI.Tweaks
 		[UsedImplicitly]
 		private void DefaultOnClick()
 		{
-			// Applies the identity config as a preview; the flag passed with it also makes the
-			// sliders refresh to 100 percent.
+			// Previews the identity config; the flag passed with it makes the sliders refresh to
+			// 100 percent, and Cancel still returns to the value the picker was opened with.
 			PreviewValue(TweaksConfig.Identity, true);
 		}
 	}
