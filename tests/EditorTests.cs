@@ -69,6 +69,22 @@ namespace BelbeVo.Tests
         }
 
         [Fact]
+        public void EditingAndSavingAPresetKeepsItsGroupTransform()
+        {
+            var file = Path.Combine(ModFolder, "Presets", "Mine.json");
+            File.WriteAllText(file, Mine.Replace(@"""LocalTransform"": {}", @"""LocalTransform"": {""Position"": {""y"": 0.25}}"));
+            var editor = OpenEditor();
+            Assert.Equal(0.25f, PreviewSaber.GetComponentInChildren<ModuleGroupController>().transform.localPosition.y);
+            Click(FindAll(OpenSaveDialog(editor).gameObject, "SaveOnClick")[0]);
+            Assert.Equal(0.25f, Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file))["LocalTransform"]["Position"].Value<float>("y"));
+
+            Click(FindAll(editor.gameObject, "ExitOnClick")[0]);
+            EngineLoop.RunFrame();
+            Click(FindAll(_tab, "EditButton")[1]);
+            Assert.Equal(LocalTransformConfig.Identity, EditorState.GroupConfig.LocalTransform.Value);
+        }
+
+        [Fact]
         public void ModuleListAddsTogglesRemovesSelectsAndRenamesModules()
         {
             var editor = OpenEditor();

@@ -75,11 +75,13 @@ namespace BelbeVo.UI
                 existingOption.TryLoad(out IModuleGroupPreset preset, out _))
             {
                 MergeLoad(preset.Modules);
+                EditorState.GroupConfig.LocalTransform.SetValue(preset.LocalTransform, null);
                 EditorState.PresetName.SetValue(existingOption.DisplayName, null);
 
             }
             else
             {
+                EditorState.GroupConfig.LocalTransform.SetValue(LocalTransformConfig.Identity, null);
                 EditorState.PresetName.SetValue("NewPreset", null);
             }
             
