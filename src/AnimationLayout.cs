@@ -45,10 +45,11 @@ public struct AnimationLayout
     }
 
     /// <summary>
-    /// All three counts must exceed 1; e.g. 4 frames with framesPerColumn 1 returns false.
+    /// More than one frame over more than one cell; e.g. a strip of 4 frames with framesPerColumn 1
+    /// is animated.
     /// </summary>
     public bool IsAnimated()
     {
-        return totalFrames > 1 && framesPerRow > 1 && framesPerColumn > 1;
+        return totalFrames > 1 && (framesPerRow > 1 || framesPerColumn > 1);
     }
 }

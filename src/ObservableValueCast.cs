@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace BelbeVo
 {
     /// <summary>
@@ -7,6 +9,7 @@ namespace BelbeVo
     public class ObservableValueCast<TA, TB> : IObservableValue<TB> where TA : TB
     {
         private readonly IObservableValue<TA> _originalValue;
+        private readonly Dictionary<StateListenerDelegate<TB>, StateListenerDelegate<TA>> _stateListeners = new Dictionary<StateListenerDelegate<TB>, StateListenerDelegate<TA>>();
 
         public ObservableValueCast(IObservableValue<TA> originalValue)
         {
@@ -36,20 +39,21 @@ namespace BelbeVo
         
         public void AddStateListener(StateListenerDelegate<TB> listener, object ignoreSource)
         {
-            // Each call wraps the listener in a new lambda, so the delegate registered on the
-            // original is never the one passed in.
-            _originalValue.AddStateListener((TA value, ObservableValueState state) =>
+            // The original gets a wrapper, kept by listener so that removal can pass the same one.
+            StateListenerDelegate<TA> wrapper = (TA value, ObservableValueState state) =>
             {
                 listener(value, state);
-            }, ignoreSource);
+            };
+            _stateListeners[listener] = wrapper;
+            _originalValue.AddStateListener(wrapper, ignoreSource);
         }
         
         public void RemoveStateListener(StateListenerDelegate<TB> listener)
         {
-            _originalValue.RemoveStateListener((TA value, ObservableValueState state) =>
-            {
-                listener(value, state);
-            });
+            if (!_stateListeners.TryGetValue(listener, out var wrapper))
+                return;
+            _stateListeners.Remove(listener);
+            _originalValue.RemoveStateListener(wrapper);
         }
     }
 }

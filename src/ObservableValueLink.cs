@@ -4,7 +4,8 @@ namespace BelbeVo
 {
     /// <summary>
     /// Forwarding proxy whose source can be swapped. Listeners are kept here so they move to each
-    /// new source. With no source, Value is default, State is Uninitialized and writes are dropped.
+    /// new source. With no source, Value is default, State is Uninitialized and writes are dropped;
+    /// an initial value gives the link a source of its own that holds it.
     /// </summary>
     public class ObservableValueLink<T> : IObservableValue<T>
     {
@@ -15,7 +16,7 @@ namespace BelbeVo
 
         public ObservableValueLink(T initialValue)
         {
-            SetValue(initialValue, this);
+            SetSource(new ObservableValue<T>(initialValue));
         }
         
         #region Source
@@ -33,9 +34,8 @@ namespace BelbeVo
             {
                 _source.AddStateListener(stateListener.Action, stateListener.Source);
                 // If original value is already initialized, we need to trigger state change manually
-                if (State != ObservableValueState.Uninitialized)
+                if (State != ObservableValueState.Uninitialized && stateListener.Source != _source.LastChangeSource)
                 {
-                    // This manual call does not check the listener's ignore source.
                     stateListener.Action?.Invoke(_source.Value, _source.State);
                 }
             }

@@ -91,5 +91,29 @@ namespace BelbeVo.Tests
             Assert.Equal(new[] { "b" }, list.Items);
             Assert.Equal(new[] { 0, 2, 2, 1 }, calls);
         }
+
+        [Fact]
+        public void LinkKeepsItsInitialValueAndCastReleasesItsListeners()
+        {
+            Assert.Equal(5, new ObservableValueLink<int>(5).Value);
+
+            var source = new ObservableValue<string>();
+            var cast = new ObservableValueCast<string, object>(source);
+            var heard = new List<object>();
+            StateListenerDelegate<object> listener = (v, _) => heard.Add(v);
+            cast.AddStateListener(listener, null);
+            source.SetValue("a", this);
+            cast.RemoveStateListener(listener);
+            source.SetValue("b", this);
+
+            Assert.Equal(new object[] { "a" }, heard);
+        }
+
+        [Fact]
+        public void AStripOfFramesIsAnimated()
+        {
+            Assert.True(new AnimationLayout(4, 4, 1, 0.1f).IsAnimated());
+            Assert.False(AnimationLayout.NoAnimation.IsAnimated());
+        }
     }
 }
