@@ -166,6 +166,8 @@ namespace BelbeVo.Tests
             Click(Find(FieldIn(Settings(), "GradientField", "Color"), "ValueButton"));
             Click(Find(Modal<GradientPicker>(), "InterpolationButton"));
             Click(Find(Modal<GradientPicker>(), "ApplyButton"));
+            var bladeMask = material.GetTexture("_BladeMask");
+            EnterNumber(Field("NumberField", "Main resolution"), "ValueButton", "128");
             EngineLoop.RunFrame();
 
             settings = config.SaberSettings.Value;
@@ -178,6 +180,8 @@ namespace BelbeVo.Tests
             Assert.NotEqual(InterpolationType.Constant, settings.maskSettings.handleMask.interpolationType);
             Assert.NotEqual(SolvarenMaterialMappings.Identity.colorOverValue.interpolationType, settings.maskSettings.bladeMappings.colorOverValue.interpolationType);
             Assert.NotEqual(handleMask, Pixels(material, "_BladeMask"));
+            Assert.Equal(128, material.GetTexture("_BladeMask").width);
+            Assert.True(bladeMask == null);
         });
 
         [Fact]
@@ -201,7 +205,7 @@ namespace BelbeVo.Tests
             SelectTab("Mesh");
             EnterNumber(Field("NumberField", "Particle Size"), "ValueButton", "0.05");
             SelectTab("Spawn");
-            EnterNumber(Field("NumberField", "Particles Count"), "ValueButton", "2000");
+            EnterNumber(Field("NumberField", "Particles Count"), "ValueButton", "16384");
             EnterNumber(Field("Vector2Field", "Spawn Z Offset"), "YButton", "0.8");
             SelectTab("Physics");
             EnterNumber(Field("Vector3Field", "Gravity"), "YButton", "-2");
@@ -210,6 +214,7 @@ namespace BelbeVo.Tests
             EngineLoop.RunFrame();
             Assert.Equal(0.05f, points.GetComponentInChildren<MeshRenderer>().sharedMaterial.GetFloat("_Size"), 3);
             Assert.True(Vertices(points) > vertices);
+            Assert.All(points.GetComponentsInChildren<MeshFilter>(), filter => Assert.True(filter.mesh.vertices.Length <= 65535));
             Assert.Equal(0.8f, Serialized<ParticleSystems.VFXSpawnSettings>(points, "spawnSettings").MaxBladeOffset, 3);
             Assert.Equal(-2f, Serialized<ParticleSystems.VFXPhysicsSettings>(points, "physicsSettings").Gravity.y, 3);
             Assert.Equal(DriversSampleMode.Quality, points.MaterialSettings.maskSettings.driversSampleMode);

@@ -4,15 +4,15 @@ namespace BelbeVo.ParticleSystems
 {
     /// <summary>
     /// Builds static grid meshes with one (h+1)×(v+1) vertex patch per particle. Particles are
-    /// split across several meshes so that no mesh exceeds 65536 vertices.
+    /// split across several meshes so that no mesh exceeds 65535 vertices.
     /// </summary>
     public class VFXMesh
     {
         /// <summary>
-        /// This is the number of vertices addressable with 16-bit indices, Unity's default mesh
-        /// index format.
+        /// This is the vertex limit of meshes with 16-bit indices, Unity's default mesh index
+        /// format.
         /// </summary>
-        private const int MaxVerticesPerMesh = 65536;
+        private const int MaxVerticesPerMesh = 65535;
         public readonly int VertexCount;
         public readonly UnityEngine.Mesh Mesh;
 

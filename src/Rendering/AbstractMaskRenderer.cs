@@ -51,6 +51,11 @@ namespace BelbeVo.Rendering
                 return;
             }
 
+            if (Texture != null)
+            {
+                Object.Destroy(Texture);
+            }
+
             Texture = new Texture2D(_width, _height, TextureFormat.RGBAHalf, false)
             {
                 wrapMode = TextureWrapMode.Clamp
