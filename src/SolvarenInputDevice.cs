@@ -100,8 +100,8 @@ namespace BelbeVo {
         }
 
         /// <summary>
-        /// A failed read drops back to uninitialized when the device is gone, so the next LazyInit
-        /// looks it up again.
+        /// A failed read drops back to uninitialized when the device is gone, and empties the
+        /// feature tables so that nothing reads as held; the next LazyInit looks it up again.
         /// </summary>
         public void ManualUpdate() {
             LazyInit();
@@ -112,6 +112,10 @@ namespace BelbeVo {
 
                 if (!featureWrapper.TryUpdateValue(_inputDevice)) {
                     _initialized = _inputDevice.isValid;
+                    if (!_initialized) {
+                        TryUpdateFeaturesList();
+                        return;
+                    }
                 }
             }
         }

@@ -146,6 +146,7 @@ namespace BelbeVo.Tests
             var left = InputDevices.Connect(XRNode.LeftHand);
             var right = InputDevices.Connect(XRNode.RightHand);
             left.Values["SecondaryButton"] = true;
+            left.Values["Grip"] = 1f;
             right.Values["PrimaryButton"] = false;
             var app = StartApp(VRPlatformSDK.OpenVR);
             EngineLoop.RunFrames(100);
@@ -165,6 +166,11 @@ namespace BelbeVo.Tests
             right.Values["PrimaryButton"] = true;
             EngineLoop.RunFrame();
             Assert.Equal(0f, saber.GetDriverValue(DriverValueType.InputDriverC));
+
+            Assert.Equal(1f, saber.GetDriverValue(DriverValueType.InputDriverD));
+            InputDevices.Disconnect(XRNode.LeftHand);
+            EngineLoop.RunFrame();
+            Assert.Equal((1f, 0f), (saber.GetDriverValue(DriverValueType.InputDriverB), saber.GetDriverValue(DriverValueType.InputDriverD)));
             Stop(plugin, app);
         }
 
