@@ -270,6 +270,7 @@ namespace BelbeVo.Tests
             Assert.True(saber.gameObject.activeSelf);
 
             Click(IconOf(Field<IconButton>(preview, "_abovePreviewWindowToggle")));
+            SolvarenUIComponentV2.Instantiate<IconButton>(preview.transform, true).SetSelected(true);
             GameplaySetup.instance.Close();
             var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(ModFolder, "MainConfig.json")))["Editor"];
             Assert.Equal(SaberPreviewType.AbovePreviewWindow, saved["PreviewType"].ToObject<SaberPreviewType>());

@@ -126,6 +126,9 @@ namespace BelbeVo.UI
         }
 
         private void UpdateScale() {
+            if (!IsParsed) {
+                return;
+            }
             // The scale goes from 0.8 at rest to 1.0 at full hover. For example, progress 0.5
             // gives 0.9. A disabled icon stays at 0.8.
             var scaleMultiplier = 0.8f;
