@@ -65,7 +65,7 @@ public class SceneHierarchyLogger : IInitializable, ITickable, IDisposable
 
         var log = new StringBuilder();
 
-        var transforms = Object.FindObjectsOfType<UnityEngine.Transform>();
+        var transforms = Object.FindObjectsOfType<UnityEngine.Transform>(true);
         // Root transforms are walked recursively below, so every transform in the tree is listed
         // exactly once.
         var rootTransforms = transforms.Where(it => it.parent == null).ToList();

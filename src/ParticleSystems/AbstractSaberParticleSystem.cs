@@ -385,6 +385,7 @@ namespace BelbeVo.ParticleSystems
         {
             // The base material is copied so that buffer bindings made per system do not leak into
             // the shared asset or into other systems.
+            if (_materialInstance != null) Destroy(_materialInstance);
             _materialInstance = Instantiate(baseMaterial);
             UpdateRenderersMaterial();
             MarkMaterialPropertiesDirty();
@@ -508,6 +509,7 @@ namespace BelbeVo.ParticleSystems
             // created.
             if (_buffersInitialized) DisposeBuffers();
             DisposeRenderers();
+            if (_materialInstance != null) Destroy(_materialInstance);
         }
     }
 }

@@ -144,6 +144,10 @@ namespace BelbeVo.Sabers
         private void OnDestroy()
         {
             DisposeMesh();
+            if (_materialInstance != null)
+            {
+                Destroy(_materialInstance);
+            }
         }
 
         public void ApplySettings(Settings newSettings)

@@ -102,6 +102,10 @@ namespace BelbeVo.Trails
             }
             
             DisposeMesh();
+            if (_materialInstance != null)
+            {
+                Object.Destroy(_materialInstance);
+            }
         }
 
         /// <summary>
@@ -239,6 +243,10 @@ namespace BelbeVo.Trails
 
         private void InitializeMaterialInstance()
         {
+            if (_materialInstance != null)
+            {
+                Object.Destroy(_materialInstance);
+            }
             _materialInstance = Object.Instantiate(baseMaterial);
             _meshRenderer.sharedMaterial = _materialInstance;
         }

@@ -161,6 +161,7 @@ namespace BelbeVo.Trails
         private const float HiltZOffset = -0.17f;
 
         private Vector3 _previousWorldPosition;
+        private bool _hasPreviousWorldPosition;
 
         public void LateUpdate()
         {
@@ -174,6 +175,11 @@ namespace BelbeVo.Trails
             // forward axis.
             var hiltPosition = worldPosition + (worldForward * HiltZOffset);
             var tipPosition = worldPosition + (worldForward * MaterialSettings.offset);
+            if (!_hasPreviousWorldPosition)
+            {
+                _previousWorldPosition = tipPosition;
+                _hasPreviousWorldPosition = true;
+            }
             
             // Tip speed per second: moving 0.02 units in a 1/90 s frame gives 1.8.
             var worldVelocity = (tipPosition - _previousWorldPosition) / deltaTime;

@@ -52,6 +52,12 @@ namespace BelbeVo.UI {
             _materialInitialized = true;
         }
 
+        protected override void OnDispose() {
+            if (_materialInitialized) {
+                Object.Destroy(_materialInstance);
+            }
+        }
+
         public void SetTexture(ISolvarenTexture value) {
             // An unchanged value returns early and does not mark the material dirty.
             if (Equals(_texture, value)) {

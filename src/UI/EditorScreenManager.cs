@@ -58,7 +58,7 @@ namespace BelbeVo.UI
 
             if (_floatingScreen != null)
             {
-                Object.Destroy(_floatingScreen);
+                Object.Destroy(_floatingScreen.gameObject);
             }
         }
 

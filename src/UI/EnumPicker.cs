@@ -72,7 +72,7 @@ namespace BelbeVo.UI {
         }
 
         private void UpdateListIfDirty() {
-            if (!_listDirty) return;
+            if (!_listDirty || Context == null) return;
             _listDirty = false;
 
             var cells = new List<CustomListTableData.CustomCellInfo>();

@@ -50,7 +50,7 @@ namespace BelbeVo.UI
             
             if (_floatingScreen != null)
             {
-                UnityEngine.Object.Destroy(_floatingScreen);
+                UnityEngine.Object.Destroy(_floatingScreen.gameObject);
             }
         }
 

@@ -29,6 +29,7 @@ public class PointParticleTexturePreview : AbstractModulePreview
 
     protected override void OnDispose()
     {
+        base.OnDispose();
         // This assumes Construct has run. Otherwise _settings is null.
         _settings!.RemoveStateListener(OnSettingsChanged);
     }

@@ -126,14 +126,14 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         /// <summary>
-        /// Active objects in the loaded scenes only, as the engine does.
+        /// Objects in the loaded scenes, the inactive ones only when asked for, as the engine does.
         /// </summary>
-        public static T[] FindObjectsOfType<T>() where T : Object
+        public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object
         {
             var result = new List<T>();
             foreach (var gameObject in EngineLoop.LiveGameObjects())
             {
-                if (!gameObject.activeInHierarchy) continue;
+                if (!includeInactive && !gameObject.activeInHierarchy) continue;
                 if (gameObject is T t) result.Add(t);
                 result.AddRange(gameObject.GetComponents<Component>().OfType<T>());
             }

@@ -32,6 +32,7 @@ public class TrailTexturePreview : AbstractModulePreview
 
 	protected override void OnDispose()
 	{
+		base.OnDispose();
 		_settings.RemoveStateListener(new StateListenerDelegate<SimpleTrailMaterialManager.Settings>(OnSettingsChanged));
 	}
 
