@@ -33,7 +33,7 @@ namespace BelbeVo
         }
 
         /// <summary>
-        /// A duty that throws is logged and turns PluginState.BoolValue off; the others still run.
+        /// A duty that throws is logged and turns PluginState.IsHealthy off; the others still run.
         /// </summary>
         [OnStart]
         public void OnApplicationStart()
@@ -88,7 +88,7 @@ namespace BelbeVo
             catch (Exception e)
             {
                 Log.Critical($"Start-up step {duty.Method.Name} failed! {e}");
-                PluginState.BoolValue.SetValue(false, this);
+                PluginState.IsHealthy.SetValue(false, this);
             }
         }
     }

@@ -30,9 +30,9 @@ namespace BelbeVo
                 Plugin.Error($"Preferences config load failed! {e}");
             }
 
-            // Whenever BoolValue turns false, Enabled is forced off. The lambda reads Instance at
+            // Whenever IsHealthy turns false, Enabled is forced off. The lambda reads Instance at
             // call time, so it acts on whichever instance is current.
-            PluginState.BoolValue.AddStateListener((value, _) =>
+            PluginState.IsHealthy.AddStateListener((value, _) =>
             {
                 if (!value)
                 {

@@ -11,7 +11,7 @@ namespace BelbeVo
     public static class PluginState
     {
         public static readonly ObservableValue<int> TargetFps = new ObservableValue<int>(60);
-        public static readonly IObservableValue<bool> BoolValue = new ObservableValue<bool>(true);
+        public static readonly IObservableValue<bool> IsHealthy = new ObservableValue<bool>(true);
         public static readonly IObservableValue<bool> InFPFC = new ObservableValue<bool>(false);
         public static readonly IObservableValue<SceneType> SceneTypeOV = new ObservableValue<SceneType>(SceneType.Menu);
         public static readonly ObservableValue<Color> LeftNotesColor = new ObservableValue<Color>(Color.red);

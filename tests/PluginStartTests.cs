@@ -19,7 +19,7 @@ namespace BelbeVo.Tests
             Assert.True(PluginConfig.Instance.EnabledOV.Value);
             Assert.Equal(1f, MainPluginConfig.Editor.EditorUIScale.Value);
             Assert.Empty(MainPluginConfig.LeftHandConfig.PresetGroups.Items);
-            Assert.True(PluginState.BoolValue.Value);
+            Assert.True(PluginState.IsHealthy.Value);
             Assert.True(Harmony.HasAnyPatches("Ixlanix.BelbeVo"));
             plugin.Exit();
             Assert.False(Harmony.HasAnyPatches("Ixlanix.BelbeVo"));
@@ -74,14 +74,14 @@ namespace BelbeVo.Tests
                 var plugin = PluginLoader.Start(typeof(Plugin).Assembly);
 
                 Assert.Contains(plugin.Logger.Messages, m => m.Contains("InitializeStorages failed"));
-                Assert.False(PluginState.BoolValue.Value);
+                Assert.False(PluginState.IsHealthy.Value);
                 Assert.False(PluginConfig.Instance.EnabledOV.Value);
                 plugin.Exit();
             }
             finally
             {
                 File.Delete(ModFolder);
-                PluginState.BoolValue.SetValue(true, this);
+                PluginState.IsHealthy.SetValue(true, this);
             }
         }
     }

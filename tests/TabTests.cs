@@ -71,13 +71,13 @@ namespace BelbeVo.Tests
             var tab = StartTab(OneGroupPerHand);
             try
             {
-                PluginState.BoolValue.SetValue(false, this);
+                PluginState.IsHealthy.SetValue(false, this);
                 Assert.False(Find(tab, "Root").activeSelf);
                 Assert.True(tab.GetComponentInChildren<OopsPanel>().gameObject.activeInHierarchy);
                 Assert.False(PluginConfig.Instance.EnabledOV.Value);
                 Assert.False(MenuSaber(SaberType.SaberA).gameObject.activeSelf);
 
-                PluginState.BoolValue.SetValue(true, this);
+                PluginState.IsHealthy.SetValue(true, this);
                 Assert.False(Find(tab, "Root").activeSelf);
                 var opened = Application.OpenedURLs.Count;
                 Click(Find(tab, "DiscordOnClick"));
@@ -85,7 +85,7 @@ namespace BelbeVo.Tests
             }
             finally
             {
-                PluginState.BoolValue.SetValue(true, this);
+                PluginState.IsHealthy.SetValue(true, this);
             }
         }
 

@@ -66,7 +66,7 @@ namespace BelbeVo.UI
             _globalSettingsPanel = SolvarenUIComponentV2.Instantiate<GlobalSettingsPanel>(transform, true);
             _sabersSettingsPanel = SolvarenUIComponentV2.Instantiate<SabersSettingsPanel>(transform, true);
 
-            PluginState.BoolValue.AddStateListener(OnBoolValueChanged, this);
+            PluginState.IsHealthy.AddStateListener(OnIsHealthyChanged, this);
         }
 
         /// <summary>
@@ -125,10 +125,10 @@ namespace BelbeVo.UI
         }
 
         /// <summary>
-        /// When PluginState.BoolValue turns false the view switches to the error page, and it stays
+        /// When PluginState.IsHealthy turns false the view switches to the error page, and it stays
         /// there even after the value returns to true.
         /// </summary>
-        private void OnBoolValueChanged(bool value, ObservableValueState state)
+        private void OnIsHealthyChanged(bool value, ObservableValueState state)
         {
             if (value)
             {
