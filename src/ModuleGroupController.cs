@@ -76,15 +76,15 @@ namespace BelbeVo
                 if (!ModulesManager.TryGetModuleById(moduleConfig.ModuleId, out var module)) continue;
                 var moduleObject = new GameObject(module.ModuleId);
                 moduleObject.transform.SetParent(selfTransform, false);
-                var module_manager = module.AddManagerComponent(moduleObject);
-                module_manager.InitializeInternal(this, moduleConfig);
+                var moduleManager = module.AddManagerComponent(moduleObject);
+                moduleManager.InitializeInternal(this, moduleConfig);
                 // Gizmo objects exist only on the editor saber.
                 if (!Saber.EditorSaber) continue;
 
-                var module_gizmos_obj = new GameObject(module.ModuleId);
-                module_gizmos_obj.transform.SetParent(selfTransform, false);
-                var module_gizmos = module.AddGizmosManagerComponent(module_gizmos_obj);
-                module_gizmos.InitializeInternal(this, moduleConfig);
+                var gizmosObject = new GameObject(module.ModuleId);
+                gizmosObject.transform.SetParent(selfTransform, false);
+                var gizmosManager = module.AddGizmosManagerComponent(gizmosObject);
+                gizmosManager.InitializeInternal(this, moduleConfig);
             }
         }
 
