@@ -25,7 +25,7 @@ namespace BelbeVo
                 XRDisplaySubsystem displaySubsystem = XRSubsystemHelper.GetCurrentDisplaySubsystem();
                 int refreshRate = Screen.currentResolution.refreshRate;
 
-                if ((object)displaySubsystem != null && displaySubsystem.TryGetDisplayRefreshRate(out float rawRate))
+                if (displaySubsystem != null && displaySubsystem.TryGetDisplayRefreshRate(out float rawRate))
                     refreshRate = Mathf.RoundToInt(rawRate);
 
                 return Mathf.Clamp(refreshRate, MinimalFramerate, MaximalFramerate);
@@ -63,7 +63,7 @@ namespace BelbeVo
             MarkDirty();
         }
 
-        private void OnActiveSceneChanged(Scene a, Scene b)
+        private void OnActiveSceneChanged(Scene previousScene, Scene nextScene)
         {
             StopAllCoroutines();
             StartCoroutine(SceneStartCoroutine());
