@@ -90,9 +90,8 @@ internal class InteropSabersManager : MonoBehaviour
 
         ApplyTrailsVisibility(visibilitySettings);
 
-        // The non-short-circuit & just combines the two flags; the SaberFactory models must exist
-        // under both stock sabers or no patches are applied.
-        if (sfInstalled & trickSaberInstalled &&
+        // The SaberFactory models must exist under both stock sabers or no patches are applied.
+        if (sfInstalled && trickSaberInstalled &&
             TryFindSFSaber(vanillaLeftSaberTransform, out var sfLeft) &&
             TryFindSFSaber(vanillaRightSaberTransform, out var sfRight))
         {
@@ -403,10 +402,9 @@ internal class InteropSabersManager : MonoBehaviour
     {
         // A throw shows a separate trick model, which needs the same stock-blade visibility rules
         // as the originals.
-        var gameObject = trickSaberModel;
         var visibilitySettings = PluginConfig.Instance.VanillaVisibilityOV.Value;
 
-        gameObject.ApplyVisibilitySettings(visibilitySettings);
+        trickSaberModel.ApplyVisibilitySettings(visibilitySettings);
 
         if (originalSaberModel == _sfLeft)
         {
