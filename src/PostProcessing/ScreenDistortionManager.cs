@@ -40,7 +40,7 @@ namespace BelbeVo.PostProcessing
         private static readonly int ScreenshotTexturePropertyId = Shader.PropertyToID("_ScreenshotTexture");
         private static readonly int SourceTexPropertyId = Shader.PropertyToID("_SourceTex");
         private readonly List<ScreenDistortionRenderer> _renderers = new List<ScreenDistortionRenderer>();
-        private int _excludeFlags;
+        private CameraFlags _excludeFlags;
         private VisibilitySettings _visibilitySettings = VisibilitySettings.EverythingExceptMirror;
         private bool _effectDirty = true;
         private bool _buffersDirty = true;
@@ -116,22 +116,20 @@ namespace BelbeVo.PostProcessing
             // IsSuitableForCamera with the new flags.
             CamerasManager.UnRegisterCameraEffect(this);
 
-            // Bit values are matched against RegisteredCamera.CameraFlags: 2 excludes the headset,
-            // 1 the desktop and 4 reflections.
             _excludeFlags = 0;
             if (!_visibilitySettings.hmd)
             {
-                _excludeFlags |= 2;
+                _excludeFlags |= CameraFlags.HMD;
             }
 
             if (!_visibilitySettings.desktop)
             {
-                _excludeFlags |= 1;
+                _excludeFlags |= CameraFlags.Desktop;
             }
 
             if (!_visibilitySettings.reflections)
             {
-                _excludeFlags |= 4;
+                _excludeFlags |= CameraFlags.Mirror;
             }
 
             CamerasManager.RegisterCameraEffect(this);
@@ -162,7 +160,7 @@ namespace BelbeVo.PostProcessing
 
         public bool IsSuitableForCamera(RegisteredCamera registeredCamera)
         {
-            return ((int)registeredCamera.CameraFlags & _excludeFlags) == 0;
+            return (registeredCamera.CameraFlags & _excludeFlags) == 0;
         }
 
         public void HandleAddedToCamera(RegisteredCamera registeredCamera)
@@ -266,7 +264,7 @@ namespace BelbeVo.PostProcessing
             commandBuffer.Blit(ScreenshotTempRTPropertyId, BuiltinRenderTextureType.CameraTarget);
             // Depth slice -1 binds all slices, which covers both eyes of a stereo target.
             commandBuffer.SetRenderTarget(BuiltinRenderTextureType.CameraTarget, 0, CubemapFace.Unknown, -1);
-            commandBuffer.ClearRenderTarget(false, true, new Color(0f,0f,0f,0f));
+            commandBuffer.ClearRenderTarget(false, true, Color.clear);
             foreach (var screenDistortionRenderer in renderers)
             {
                 if (!CullingMaskContains(screenDistortionRenderer))
