@@ -48,13 +48,12 @@ namespace BelbeVo
         private static void SetColorPrefix(SaberModelController saberModelController, Color color)
         {
             var saber = saberModelController.GetComponentInParent<Saber>();
-            Color linearColor = color.linear;
 
             var state = saber.saberType == SaberType.SaberA
                 ? PluginState.LeftNotesColor
                 : PluginState.RightNotesColor;
 
-            state.SetValue(linearColor, saberModelController);
+            state.SetValue(color.linear, saberModelController);
         }
 
         private void Start()

@@ -61,20 +61,16 @@ namespace BelbeVo
 
         private void InstantiateSabers()
         {
-            var leftTransform = _saberManager.leftSaber.transform;
-
             LeftSaber = ZenroRexController.Instantiate(
-                leftTransform,
+                _saberManager.leftSaber.transform,
                 MainPluginConfig.Global,
                 MainPluginConfig.LeftHandConfig.PresetGroups,
                 SaberType.SaberA,
                 false
             );
 
-            var rightTransform = _saberManager.rightSaber.transform;
-
             RightSaber = ZenroRexController.Instantiate(
-                rightTransform,
+                _saberManager.rightSaber.transform,
                 MainPluginConfig.Global,
                 MainPluginConfig.RightHandConfig.PresetGroups,
                 SaberType.SaberB,

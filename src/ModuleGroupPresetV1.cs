@@ -30,14 +30,13 @@ namespace BelbeVo
         /// </summary>
         public JObject Serialize()
         {
-            var jObject = new JObject()
+            return new JObject()
             {
                 {"ModVersion", "0.3.11"}, // For backward compatibility
                 {"Version", Version},
                 {"LocalTransform", JObject.FromObject(LocalTransform, ConfigUtils.DefaultSerializer)},
                 {"Modules", ModulesManager.SerializeModulesList(Modules)}
             };
-            return jObject;
         }
 
         /// <summary>

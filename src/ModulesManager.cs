@@ -72,13 +72,12 @@ namespace BelbeVo
             if (moduleConfig is ErrorModuleConfig errorModuleConfig)
                 return errorModuleConfig.RawConfig;
             
-            var jObject = new JObject
+            return new JObject
             {
                 {"ModuleId", moduleConfig.ModuleId},
                 {"Version", moduleConfig.Version},
                 {"Config", module.SerializeConfigInternal(moduleConfig)},
             };
-            return jObject;
         }
 
         /// <summary>
@@ -91,8 +90,7 @@ namespace BelbeVo
 
             foreach (var entry in source)
             {
-                var moduleConfig = DeserializeModuleConfig(entry as JObject);
-                list.Add(moduleConfig);
+                list.Add(DeserializeModuleConfig(entry as JObject));
             }
 
             return list;
