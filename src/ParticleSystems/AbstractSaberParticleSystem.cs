@@ -289,14 +289,14 @@ namespace BelbeVo.ParticleSystems
             {
                 VFXMesh vfxMesh = vfxMeshesArray[i];
                 
-                GameObject closure = new GameObject("ParticleSystemRenderer");
-                closure.transform.SetParent(transform, false);
+                GameObject rendererObject = new GameObject("ParticleSystemRenderer");
+                rendererObject.transform.SetParent(transform, false);
                 // The child takes the parent's layer so that it is culled and rendered the same
                 // way as the blade.
-                closure.layer = gameObject.layer;
-                MeshFilter meshFilter = closure.AddComponent<MeshFilter>();
-                MeshRenderer meshRenderer = closure.AddComponent<MeshRenderer>();
-                ScreenDistortionRenderer screenDistortionRenderer = closure.AddComponent<ScreenDistortionRenderer>();
+                rendererObject.layer = gameObject.layer;
+                MeshFilter meshFilter = rendererObject.AddComponent<MeshFilter>();
+                MeshRenderer meshRenderer = rendererObject.AddComponent<MeshRenderer>();
+                ScreenDistortionRenderer screenDistortionRenderer = rendererObject.AddComponent<ScreenDistortionRenderer>();
                 
                 meshFilter.mesh = vfxMesh.Mesh;
                 
