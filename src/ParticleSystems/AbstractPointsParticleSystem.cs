@@ -27,17 +27,17 @@ namespace BelbeVo.ParticleSystems {
     }
 
     protected override CommandBuffer BuildUpdateBuffer() {
-      CommandBuffer ans = new CommandBuffer();
+      CommandBuffer commandBuffer = new CommandBuffer();
       FindKernels();
       
-      PrepareKernels(ans);
+      PrepareKernels(commandBuffer);
       
       // Spawning runs before the update, so new particles get their physics step in the same
       // frame.
-      SolvarenUtils.DispatchComputeX64(ans, library, _spawnEventKernelId, ParticlesCount);
-      SolvarenUtils.DispatchComputeX64(ans, library, _updateEventKernelId, ParticlesCount);
+      SolvarenUtils.DispatchComputeX64(commandBuffer, library, _spawnEventKernelId, ParticlesCount);
+      SolvarenUtils.DispatchComputeX64(commandBuffer, library, _updateEventKernelId, ParticlesCount);
       
-      return ans;
+      return commandBuffer;
     }
 
     private void PrepareKernels(CommandBuffer buffer) {

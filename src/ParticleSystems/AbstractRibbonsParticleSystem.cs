@@ -143,23 +143,23 @@ namespace BelbeVo.ParticleSystems {
 
     protected override CommandBuffer BuildUpdateBuffer() {
       FindKernels();
-      CommandBuffer ans = new CommandBuffer();
+      CommandBuffer commandBuffer = new CommandBuffer();
       
-      SetParameters(ans);
+      SetParameters(commandBuffer);
       
       // Physics goes first so it moves the existing points before spawn_event writes new ones. The
       // later kernels each read what the previous one wrote, so this order must not change.
-      SolvarenUtils.DispatchComputeX64Huge(ans, library, _physicsTickKernelId, PhysicsDataBufferSize);
-      SolvarenUtils.DispatchComputeX64(ans, library, _spawnEventKernelId, ParticlesCount);
-      SolvarenUtils.DispatchComputeX64Huge(ans, library, _updateControlPointsKernelId, ControlPointsBufferSize);
-      SolvarenUtils.DispatchComputeX64Huge(ans, library, _recalculateTensionKernelId, ControlPointsBufferSize);
-      SolvarenUtils.DispatchComputeX64(ans, library, _updateSplineHeadKernelId, ParticlesCount);
+      SolvarenUtils.DispatchComputeX64Huge(commandBuffer, library, _physicsTickKernelId, PhysicsDataBufferSize);
+      SolvarenUtils.DispatchComputeX64(commandBuffer, library, _spawnEventKernelId, ParticlesCount);
+      SolvarenUtils.DispatchComputeX64Huge(commandBuffer, library, _updateControlPointsKernelId, ControlPointsBufferSize);
+      SolvarenUtils.DispatchComputeX64Huge(commandBuffer, library, _recalculateTensionKernelId, ControlPointsBufferSize);
+      SolvarenUtils.DispatchComputeX64(commandBuffer, library, _updateSplineHeadKernelId, ParticlesCount);
       // The tail pass runs one thread per curved segment. The head pass runs one thread per
       // particle.
-      SolvarenUtils.DispatchComputeX64Huge(ans, library, _updateSplineTailKernelId, CurvedSegmentsTotalCount);
-      SolvarenUtils.DispatchComputeX64Huge(ans, library, _recalculateNodesKernelId, TotalNodes);
+      SolvarenUtils.DispatchComputeX64Huge(commandBuffer, library, _updateSplineTailKernelId, CurvedSegmentsTotalCount);
+      SolvarenUtils.DispatchComputeX64Huge(commandBuffer, library, _recalculateNodesKernelId, TotalNodes);
       
-      return ans;
+      return commandBuffer;
     }
 
     private void SetParameters(CommandBuffer commandBuffer) {

@@ -163,22 +163,22 @@ namespace BelbeVo.ParticleSystems
         {
             FindKernels();
             
-            CommandBuffer closure = new CommandBuffer();
+            CommandBuffer commandBuffer = new CommandBuffer();
             
-            SetParameters(closure);
+            SetParameters(commandBuffer);
             
             // The kernel order is fixed: spawn, then physics update, then append the new node,
             // then recompute every node; the node pass runs once per node rather than once per
             // particle.
-            SolvarenUtils.DispatchComputeX64(closure, library, _spawnEventKernelId, ParticlesCount);
+            SolvarenUtils.DispatchComputeX64(commandBuffer, library, _spawnEventKernelId, ParticlesCount);
             
-            SolvarenUtils.DispatchComputeX64(closure, library, _updateEventKernelId, ParticlesCount);
+            SolvarenUtils.DispatchComputeX64(commandBuffer, library, _updateEventKernelId, ParticlesCount);
             
-            SolvarenUtils.DispatchComputeX64(closure, library, _addNewNodeKernelId, ParticlesCount);
+            SolvarenUtils.DispatchComputeX64(commandBuffer, library, _addNewNodeKernelId, ParticlesCount);
             
-            SolvarenUtils.DispatchComputeX64Huge(closure, library, _recalculateNodesKernelId, TotalNodes);
+            SolvarenUtils.DispatchComputeX64Huge(commandBuffer, library, _recalculateNodesKernelId, TotalNodes);
 
-            return closure;
+            return commandBuffer;
         }
 
         private void SetParameters(CommandBuffer commandBuffer)
