@@ -105,29 +105,29 @@ namespace BelbeVo.Rendering.Textures {
       /// EmptyLayer, and any extra layers are ignored.
       /// </summary>
       public Matrix4x4 AsMatrix() {
-        Matrix4x4 ans = default;
+        Matrix4x4 matrix = default;
 
         var item = layers.Count > 0 ? layers[0] : EmptyLayer;
-        ans.m00 = item.centerOffset.x;
-        ans.m01 = item.centerOffset.y;
-        ans.m02 = item.scale.x;
-        ans.m03 = item.scale.y;
-        ans.m10 = item.power.x;
-        ans.m11 = item.power.y;
-        ans.m12 = item.falloff;
-        ans.m13 = item.intensity;
+        matrix.m00 = item.centerOffset.x;
+        matrix.m01 = item.centerOffset.y;
+        matrix.m02 = item.scale.x;
+        matrix.m03 = item.scale.y;
+        matrix.m10 = item.power.x;
+        matrix.m11 = item.power.y;
+        matrix.m12 = item.falloff;
+        matrix.m13 = item.intensity;
         
         item = layers.Count > 1 ? layers[1] : EmptyLayer;
-        ans.m20 = item.centerOffset.x;
-        ans.m21 = item.centerOffset.y;
-        ans.m22 = item.scale.x;
-        ans.m23 = item.scale.y;
-        ans.m30 = item.power.x;
-        ans.m31 = item.power.y;
-        ans.m32 = item.falloff;
-        ans.m33 = item.intensity;
+        matrix.m20 = item.centerOffset.x;
+        matrix.m21 = item.centerOffset.y;
+        matrix.m22 = item.scale.x;
+        matrix.m23 = item.scale.y;
+        matrix.m30 = item.power.x;
+        matrix.m31 = item.power.y;
+        matrix.m32 = item.falloff;
+        matrix.m33 = item.intensity;
         
-        return ans;
+        return matrix;
       }
     }
   }
