@@ -27,7 +27,7 @@ namespace BelbeVo.ParticleSystems
             + 3 * sizeof(float) + sizeof(float)
             + 3 * sizeof(float) + sizeof(float);
 
-        private readonly BufferedSpawnController.CPUParticleData[] _cpuDataArray;
+        private readonly CPUParticleData[] _cpuDataArray;
         private readonly LifetimeCounter[] _lifetimeCounters;
 
         private readonly SaberEmitter[] _emitterArray = new SaberEmitter[1];
@@ -44,7 +44,7 @@ namespace BelbeVo.ParticleSystems
 
         public BufferedSpawnController(int particlesCount)
         {
-            _cpuDataArray = new BufferedSpawnController.CPUParticleData[particlesCount];
+            _cpuDataArray = new CPUParticleData[particlesCount];
             _lifetimeCounters = new LifetimeCounter[particlesCount];
             EmitterBuffer = new ComputeBuffer(1, 128);
             CPUDataBuffer = new ComputeBuffer(particlesCount, CPUDataStride);
@@ -112,7 +112,7 @@ namespace BelbeVo.ParticleSystems
         /// </summary>
         private void ResetSpawn() => _toSpawn %= 1f;
 
-        private bool TrySpawn(ref BufferedSpawnController.CPUParticleData particleData, int particleIndex,
+        private bool TrySpawn(ref CPUParticleData particleData, int particleIndex,
             float currentTime)
         {
             // Each call spawns at most one particle, and only while a whole unit is queued; if no
@@ -138,7 +138,7 @@ namespace BelbeVo.ParticleSystems
         {
             for (int i = 0; i < _cpuDataArray.Length; i++)
             {
-                BufferedSpawnController.CPUParticleData particleData = _cpuDataArray[i];
+                CPUParticleData particleData = _cpuDataArray[i];
 
                 switch (particleData.state)
                 {
@@ -159,10 +159,10 @@ namespace BelbeVo.ParticleSystems
             CPUDataBuffer.SetData(_cpuDataArray);
         }
 
-        private void UpdateDespawnedParticle(ref BufferedSpawnController.CPUParticleData particleData, int particleIndex,
+        private void UpdateDespawnedParticle(ref CPUParticleData particleData, int particleIndex,
             float currentTime) => TrySpawn(ref particleData, particleIndex, currentTime);
         
-        private void UpdateSpawnedParticle(ref BufferedSpawnController.CPUParticleData particleData, int particleIndex,
+        private void UpdateSpawnedParticle(ref CPUParticleData particleData, int particleIndex,
             float currentTime)
         {
             particleData.lifetime = _lifetimeCounters[particleIndex].GetNormalizedAge(currentTime);
