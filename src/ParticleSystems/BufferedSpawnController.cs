@@ -46,7 +46,7 @@ namespace BelbeVo.ParticleSystems
         {
             _cpuDataArray = new CPUParticleData[particlesCount];
             _lifetimeCounters = new LifetimeCounter[particlesCount];
-            EmitterBuffer = new ComputeBuffer(1, 128);
+            EmitterBuffer = new ComputeBuffer(1, SaberEmitter.Stride);
             CPUDataBuffer = new ComputeBuffer(particlesCount, CPUDataStride);
             SpawnDataBuffer = new ComputeBuffer(particlesCount, SpawnDataStride);
         }
