@@ -338,12 +338,11 @@ namespace BelbeVo.Sabers
                 var i0 = data.LoopVertexLocalIndex(i);
                 // Wraps back to vertex 0 so the last quad closes the loop.
                 var i1 = data.LoopVertexLocalIndex(i + 1);
-                var slice = data;
 
-                var v0 = slice.GetVertexGlobalIndex(_sliceIndex, i0);
-                var v1 = slice.GetVertexGlobalIndex(_sliceIndex, i1);
-                var v2 = slice.GetVertexGlobalIndex(_sliceIndex + 1, i0);
-                var v3 = slice.GetVertexGlobalIndex(_sliceIndex + 1, i1);
+                var v0 = data.GetVertexGlobalIndex(_sliceIndex, i0);
+                var v1 = data.GetVertexGlobalIndex(_sliceIndex, i1);
+                var v2 = data.GetVertexGlobalIndex(_sliceIndex + 1, i0);
+                var v3 = data.GetVertexGlobalIndex(_sliceIndex + 1, i1);
 
                 var triangleOffset = data.GetTriangleArrayOffsetRing(_sliceIndex, i);
                 data.Triangles[triangleOffset + 0] = v0;
@@ -362,13 +361,12 @@ namespace BelbeVo.Sabers
         {
             for (var i = 0; i < data.QuadsPerCap; i++)
             {
-                var slice = data;
                 // The start cap uses the reverse column order of the end cap, so it faces the
                 // opposite way along Z.
-                var v0 = slice.GetVertexGlobalIndexAlt(_sliceIndex, i, 1);
-                var v1 = slice.GetVertexGlobalIndexAlt(_sliceIndex, i + 1, 1);
-                var v2 = slice.GetVertexGlobalIndexAlt(_sliceIndex, i, 0);
-                var v3 = slice.GetVertexGlobalIndexAlt(_sliceIndex, i + 1, 0);
+                var v0 = data.GetVertexGlobalIndexAlt(_sliceIndex, i, 1);
+                var v1 = data.GetVertexGlobalIndexAlt(_sliceIndex, i + 1, 1);
+                var v2 = data.GetVertexGlobalIndexAlt(_sliceIndex, i, 0);
+                var v3 = data.GetVertexGlobalIndexAlt(_sliceIndex, i + 1, 0);
 
                 var triangleOffset = data.GetTriangleArrayOffsetCap(0, i);
                 data.Triangles[triangleOffset + 0] = v0;
@@ -385,11 +383,10 @@ namespace BelbeVo.Sabers
         {
             for (var i = 0; i < data.QuadsPerCap; i++)
             {
-                var slice = data;
-                var v0 = slice.GetVertexGlobalIndexAlt(_sliceIndex, i, 0);
-                var v1 = slice.GetVertexGlobalIndexAlt(_sliceIndex, i + 1, 0);
-                var v2 = slice.GetVertexGlobalIndexAlt(_sliceIndex, i, 1);
-                var v3 = slice.GetVertexGlobalIndexAlt(_sliceIndex, i + 1, 1);
+                var v0 = data.GetVertexGlobalIndexAlt(_sliceIndex, i, 0);
+                var v1 = data.GetVertexGlobalIndexAlt(_sliceIndex, i + 1, 0);
+                var v2 = data.GetVertexGlobalIndexAlt(_sliceIndex, i, 1);
+                var v3 = data.GetVertexGlobalIndexAlt(_sliceIndex, i + 1, 1);
 
                 var triangleOffset = data.GetTriangleArrayOffsetCap(1, i);
                 data.Triangles[triangleOffset + 0] = v0;
