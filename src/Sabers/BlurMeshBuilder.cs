@@ -172,11 +172,11 @@ namespace BelbeVo.Sabers
             // ends themselves.
             for (var i = points.Count - 1; i > 0; i--)
             {
-                var amplitude = new Range(points[i - 1].x, points[i].x);
-                var count = Mathf.FloorToInt(amplitude.Amplitude / sliceSize);
+                var gap = new Range(points[i - 1].x, points[i].x);
+                var count = Mathf.FloorToInt(gap.Amplitude / sliceSize);
                 for (var j = 0; j < count; j++)
                 {
-                    var xValue = amplitude.GetValue((j + 1f) / (count + 1f));
+                    var xValue = gap.GetValue((j + 1f) / (count + 1f));
                     AddPoint(xRange.GetRatio(xValue));
                 }
             }
