@@ -129,8 +129,7 @@ namespace BelbeVo.Sabers
 
             void AddPoint(float ratio)
             {
-                var point = new Vector2(xRange.GetValue(ratio), settings.saberProfile.Evaluate(ratio) * radius);
-                points.Add(point);
+                points.Add(new Vector2(xRange.GetValue(ratio), settings.saberProfile.Evaluate(ratio) * radius));
             }
 
             // Both ends are always sampled, even when the profile has no control point at 0 or 1.
