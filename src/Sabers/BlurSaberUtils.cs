@@ -20,9 +20,7 @@ namespace BelbeVo.Sabers
 
         private static float GetZOffset(Vector3 position, Vector3 direction, Vector3 point)
         {
-            Vector3 dirToPos = point - position;
-            float value = Vector3.Dot(dirToPos, direction);
-            return value;
+            return Vector3.Dot(point - position, direction);
         }
 
         /// <summary>
