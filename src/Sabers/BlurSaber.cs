@@ -416,8 +416,7 @@ namespace BelbeVo.Sabers
 
             _materialInstance.SetVector(DriverValuesPropertyId, _driverValues);
 
-            var originOffsets = new Vector4(_zOffsetsBuffer[0], _zOffsetsBuffer[1], 0f, 0f);
-            _materialInstance.SetVector(OriginOffsetsPropertyId, originOffsets);
+            _materialInstance.SetVector(OriginOffsetsPropertyId, new Vector4(_zOffsetsBuffer[0], _zOffsetsBuffer[1], 0f, 0f));
         }
 
         private void MarkMaterialPropertiesDirty()
@@ -449,16 +448,14 @@ namespace BelbeVo.Sabers
             }
 
             // The roughness is rounded and clamped to 1 to 8 before being used as the mip level.
-            var roughInt = Mathf.Clamp(Mathf.RoundToInt(settings.handleRoughness), 1, 8);
-            _materialInstance.SetInt(HandleRoughnessPropertyId, roughInt);
+            _materialInstance.SetInt(HandleRoughnessPropertyId, Mathf.Clamp(Mathf.RoundToInt(settings.handleRoughness), 1, 8));
             _materialInstance.SetColor(HandleColorPropertyId, settings.handleColor);
 
             _materialInstance.SetFloat(GlowMultiplierPropertyId, settings.glowMultiplier);
 
             _mask.SetMaterialProperties(_materialInstance);
 
-            var cullMode = settings.cullMode == BlurSaberCullMode.Front ? CullMode.Front : CullMode.Back;
-            _materialInstance.SetCullMode(cullMode);
+            _materialInstance.SetCullMode(settings.cullMode == BlurSaberCullMode.Front ? CullMode.Front : CullMode.Back);
 
             _materialInstance.SetHsbTransform(hsbTransform);
             _materialInstance.SetZWrite(settings.depthWrite);
