@@ -237,7 +237,7 @@ namespace BelbeVo.Sabers
 
             // This must come before the history is read, because the previous pose is taken from
             // index _framesCount - 1 after the shift.
-            var addFrame = AddFrame(hilt, forward);
+            var isHistoryFull = AddFrame(hilt, forward);
 
             // With one frame, this reads the pose just added, so both velocities come out as zero.
             var previousHilt = _positions[_framesCount - 1];
@@ -273,7 +273,7 @@ namespace BelbeVo.Sabers
 
             // Z offsets are only computed once the history is full and the blend is noticeable.
             // Otherwise the offsets are zeroed and blur is turned off for this frame.
-            if (addFrame && _blend > NoBlurBlend)
+            if (isHistoryFull && _blend > NoBlurBlend)
             {
                 // Calculate surface shapes
                 BlurSaberUtils.CalculateZOffsets(_positionsBuffer, _directionsBuffer, _zOffsetsBuffer);
