@@ -245,13 +245,13 @@ namespace BelbeVo.Sabers
             var previousTip = previousHilt + previousDirection;
 
             // Calculate velocity
-            var interpolated = tip - previousTip;
-            var speed = interpolated.magnitude;
+            var tipDelta = tip - previousTip;
+            var speed = tipDelta.magnitude;
             _hiltVelocity = hilt - previousHilt;
 
             if (speed > MinVelocity)
             {
-                _tipVelocity = interpolated;
+                _tipVelocity = tipDelta;
             }
             else
             {
