@@ -45,11 +45,10 @@ namespace BelbeVo.Sabers
                 case 1:
                     return _widthMappings.Value.EvaluateColor(xNormalized);
                 case 2:
-                    var colorR = _lengthMappings.Value.EvaluateAlpha(xNormalized);
-                    var colorG = _lengthMappings.Value.EvaluateScale(xNormalized);
-                    var colorB = _widthMappings.Value.EvaluateAlpha(xNormalized);
-                    var colorA = _widthMappings.Value.EvaluateScale(xNormalized);
-                    return new Color(colorR, colorG, colorB, colorA);
+                    return new Color(_lengthMappings.Value.EvaluateAlpha(xNormalized),
+                        _lengthMappings.Value.EvaluateScale(xNormalized),
+                        _widthMappings.Value.EvaluateAlpha(xNormalized),
+                        _widthMappings.Value.EvaluateScale(xNormalized));
                 default:
                     return DefaultColor;
             }
