@@ -167,9 +167,9 @@ namespace BelbeVo.Trails
         {
             var deltaTime = Time.deltaTime;
 
-            var currentPosition = transform;
-            var worldPosition = currentPosition.position;
-            var worldForward = currentPosition.forward;
+            var currentTransform = transform;
+            var worldPosition = currentTransform.position;
+            var worldForward = currentTransform.forward;
             
             // The node sits at the hilt, and velocity is measured at the tip, `offset` along the
             // forward axis.
