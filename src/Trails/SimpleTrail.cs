@@ -185,17 +185,13 @@ namespace BelbeVo.Trails
             var worldVelocity = (tipPosition - _previousWorldPosition) / deltaTime;
             _previousWorldPosition = tipPosition;
 
-            var driverValues = GetDriverValues(deltaTime);
-
-            var node = new ComputeTrailNode
+            AddNewNode(new ComputeTrailNode
             {
                 Position = hiltPosition,
                 Data0 = worldForward,
                 Data1 = worldVelocity,
-                Data2 = driverValues
-            };
-            
-            AddNewNode(node);
+                Data2 = GetDriverValues(deltaTime)
+            });
         }
 
         private const string TipTrailKeyword = "SOLVAREN_TIP_TRAIL";
