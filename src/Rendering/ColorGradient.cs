@@ -118,8 +118,7 @@ namespace BelbeVo.Rendering
                 return default;
             }
 
-            var count = controlPoints.Count;
-            switch (count)
+            switch (controlPoints.Count)
             {
                 case 0:
                     return default;
@@ -177,16 +176,14 @@ namespace BelbeVo.Rendering
 
         private static Color Linear(float time, ControlPoint from, ControlPoint to)
         {
-            var localT = GetLocalT(from.time, to.time, time);
-            return Color.Lerp(from.value, to.value, localT);
+            return Color.Lerp(from.value, to.value, GetLocalT(from.time, to.time, time));
         }
 
         private static float GetLocalT(float from, float to, float time)
         {
             // Two points with the same time divide by zero, but Evaluate only reaches this when
             // time lies strictly inside a segment.
-            var segmentDuration = (to - from);
-            return (time - from) / segmentDuration;
+            return (time - from) / (to - from);
         }
 
         /// <summary>
