@@ -106,8 +106,7 @@ namespace BelbeVo.ParticleSystems {
     private static ComputeBuffer CreateSplineBuffer(int particlesCount, int curvedSegmentsPerTrail) {
       // Each trail has one linear piece of 2 nodes plus 4 nodes per curved segment. For example, 3
       // segments give 14 nodes per particle.
-      int bufferSize = particlesCount * (NodesPerLinear + curvedSegmentsPerTrail * NodesPerCurved);
-      return new ComputeBuffer(bufferSize, SplineNodeStride);
+      return new ComputeBuffer(particlesCount * (NodesPerLinear + curvedSegmentsPerTrail * NodesPerCurved), SplineNodeStride);
     }
 
     protected override void InitializeBuffers() {
