@@ -131,10 +131,10 @@ namespace BelbeVo._4_Modules.SolvarenPointsVFX
                 original => original.generalSettings,
                 (original, value) =>
                 {
-                    var shader = original;
-                    shader.generalSettings = value;
+                    var material = original;
+                    material.generalSettings = value;
 
-                    return shader;
+                    return material;
                 });
 
         private readonly ObservableValueTransform<PointParticleMaterialManager.Settings, Rendering.Textures.LayeredTexture.Settings>
