@@ -168,12 +168,12 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 	/// </summary>
 	private void UpdateActive()
 	{
-		bool flag = _canBeRendered;
-		flag = flag && _hasParticles;
+		bool shouldBeActive = _canBeRendered;
+		shouldBeActive = shouldBeActive && _hasParticles;
 		if (_distortionEnabled)
 		{
-			flag = flag && _hasDistortion;
+			shouldBeActive = shouldBeActive && _hasDistortion;
 		}
-		_instance.gameObject.SetActive(flag);
+		_instance.gameObject.SetActive(shouldBeActive);
 	}
 }
