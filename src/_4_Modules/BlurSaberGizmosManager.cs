@@ -39,11 +39,11 @@ internal class BlurSaberGizmosManager : AbstractModuleGizmosManager<SolvarenBlur
         if (tab != "Mesh") return;
         // The box is centred at the midpoint of the Z range. Its depth is the absolute span, so a
         // reversed From/To draws the same box.
-        Vector3 cornerFrom = new Vector3(0, 0, (_zFrom + _zTo) / 2);
-        Vector3 weights = new Vector3(_diameter, _diameter, Mathf.Abs(_zFrom - _zTo));
+        Vector3 center = new Vector3(0, 0, (_zFrom + _zTo) / 2);
+        Vector3 size = new Vector3(_diameter, _diameter, Mathf.Abs(_zFrom - _zTo));
         
         // Cyan with zero alpha.
         builder.color = new Color(0f, 1f, 1f, 0f);
-        builder.AppendWireCube(cornerFrom, weights, 0.0005f);
+        builder.AppendWireCube(center, size, 0.0005f);
     }
 }
