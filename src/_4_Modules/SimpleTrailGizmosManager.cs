@@ -50,35 +50,35 @@ internal class SimpleTrailGizmosManager : AbstractModuleGizmosManager<SolvarenSi
             // Tip trail: the width spans across X, centred at depth _offset. A width of 0.2 runs
             // from x -0.1 to 0.1.
             case SimpleTrailType.Tip:
-                Vector3 fromb = new Vector3(-_width / 2, 0, _offset);
-                Vector3 tob = new Vector3(_width / 2, 0, _offset);
+                Vector3 tipFrom = new Vector3(-_width / 2, 0, _offset);
+                Vector3 tipTo = new Vector3(_width / 2, 0, _offset);
 
-                Vector3 frombc = fromb + fromOffset;
-                Vector3 tobc = tob + toOffset;
+                Vector3 tipFromMarker = tipFrom + fromOffset;
+                Vector3 tipToMarker = tipTo + toOffset;
 
-                builder.AppendLine(fromb, tob, lineWidth: 0.0005f);
-                builder.AppendLine(fromb, frombc, lineWidth: 0.0005f);
-                builder.AppendLine(tob, tobc, lineWidth: 0.0005f);
-                builder.AppendSphere(frombc, 0.004f);
-                builder.AppendSphere(tobc, 0.004f);
-                builder.AppendDashedLine(fromb + lineOffset, tob + lineOffset, 0.003f, 0.002f, 0.0005f);
+                builder.AppendLine(tipFrom, tipTo, lineWidth: 0.0005f);
+                builder.AppendLine(tipFrom, tipFromMarker, lineWidth: 0.0005f);
+                builder.AppendLine(tipTo, tipToMarker, lineWidth: 0.0005f);
+                builder.AppendSphere(tipFromMarker, 0.004f);
+                builder.AppendSphere(tipToMarker, 0.004f);
+                builder.AppendDashedLine(tipFrom + lineOffset, tipTo + lineOffset, 0.003f, 0.002f, 0.0005f);
                 break;
             
             // Blade trail: the width runs back along Z from _offset. Offset 1 and width 0.3 span z
             // 1 to 0.7.
             case SimpleTrailType.Blade:
-                Vector3 fromh = new Vector3(0, 0, _offset);
-                Vector3 toh = new Vector3(0, 0, _offset - _width);
+                Vector3 bladeFrom = new Vector3(0, 0, _offset);
+                Vector3 bladeTo = new Vector3(0, 0, _offset - _width);
 
-                Vector3 fromhc = fromh + fromOffset;
-                Vector3 tohc = toh + toOffset;
+                Vector3 bladeFromMarker = bladeFrom + fromOffset;
+                Vector3 bladeToMarker = bladeTo + toOffset;
 
-                builder.AppendLine(fromh, toh, lineWidth: 0.0005f);
-                builder.AppendLine(fromh, fromhc, lineWidth: 0.0005f);
-                builder.AppendLine(toh, tohc, lineWidth: 0.0005f);
-                builder.AppendSphere(fromhc, 0.004f);
-                builder.AppendSphere(tohc, 0.004f);
-                builder.AppendDashedLine(fromh + lineOffset, toh + lineOffset, 0.003f, 0.002f, 0.0005f);
+                builder.AppendLine(bladeFrom, bladeTo, lineWidth: 0.0005f);
+                builder.AppendLine(bladeFrom, bladeFromMarker, lineWidth: 0.0005f);
+                builder.AppendLine(bladeTo, bladeToMarker, lineWidth: 0.0005f);
+                builder.AppendSphere(bladeFromMarker, 0.004f);
+                builder.AppendSphere(bladeToMarker, 0.004f);
+                builder.AppendDashedLine(bladeFrom + lineOffset, bladeTo + lineOffset, 0.003f, 0.002f, 0.0005f);
                 break;
         }
     }
