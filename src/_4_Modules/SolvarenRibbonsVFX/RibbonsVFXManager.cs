@@ -44,16 +44,16 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 		// ForceColorOverride is true.
 		_colorOverrideController = gameObject.AddComponent<ColorController>();
 		_colorOverrideController.Initialize(Saber.Type, Config.ColorOverride);
-		Config.ForceColorOverride.AddStateListener(new StateListenerDelegate<bool>(OnForceColorOverrideChanged), this);
-		base.ModuleGroup.ColorController.HsbTransform.AddStateListener(new StateListenerDelegate<HsbTransform>(OnColorTransformChanged), this);
-		_colorOverrideController.HsbTransform.AddStateListener(new StateListenerDelegate<HsbTransform>(OnColorOverrideChanged), this);
-		Config.MeshSettings.AddStateListener(new StateListenerDelegate<VFXMeshSettings>(OnMeshSettingsChanged), this);
-		Config.TrailSettings.AddStateListener(new StateListenerDelegate<VFXTrailSettings>(OnTrailSettingsChanged), this);
-		Config.TriggerSettings.AddStateListener(new StateListenerDelegate<SpawnTrigger.Settings>(OnTriggerSettingsChanged), this);
-		Config.MaterialSettings.AddStateListener(new StateListenerDelegate<TrailParticleMaterialManager.Settings>(OnMaterialSettingsChanged), this);
-		Config.SpawnSettings.AddStateListener(new StateListenerDelegate<VFXSpawnSettings>(OnSpawnSettingsChanged), this);
-		Config.PhysicsSettings.AddStateListener(new StateListenerDelegate<VFXPhysicsSettings>(OnPhysicsSettingsChanged), this);
-		base.ModuleGroup.GroupConfig.Tweaks.AddStateListener(new StateListenerDelegate<TweaksConfig>(OnTweaksChanged), this);
+		Config.ForceColorOverride.AddStateListener(OnForceColorOverrideChanged, this);
+		base.ModuleGroup.ColorController.HsbTransform.AddStateListener(OnColorTransformChanged, this);
+		_colorOverrideController.HsbTransform.AddStateListener(OnColorOverrideChanged, this);
+		Config.MeshSettings.AddStateListener(OnMeshSettingsChanged, this);
+		Config.TrailSettings.AddStateListener(OnTrailSettingsChanged, this);
+		Config.TriggerSettings.AddStateListener(OnTriggerSettingsChanged, this);
+		Config.MaterialSettings.AddStateListener(OnMaterialSettingsChanged, this);
+		Config.SpawnSettings.AddStateListener(OnSpawnSettingsChanged, this);
+		Config.PhysicsSettings.AddStateListener(OnPhysicsSettingsChanged, this);
+		base.ModuleGroup.GroupConfig.Tweaks.AddStateListener(OnTweaksChanged, this);
 		// Each note cut starts a burst. It is unsubscribed in OnDispose so the saber doesn't keep
 		// the trigger alive.
 		Saber.NoteWasCutEvent += _spawnTrigger.StartBurst;
@@ -62,16 +62,16 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 	protected override void OnDispose()
 	{
 		// Each listener added in OnInitialize is removed here.
-		Config.ForceColorOverride.RemoveStateListener(new StateListenerDelegate<bool>(OnForceColorOverrideChanged));
-		base.ModuleGroup.ColorController.HsbTransform.RemoveStateListener(new StateListenerDelegate<HsbTransform>(OnColorTransformChanged));
-		_colorOverrideController.HsbTransform.RemoveStateListener(new StateListenerDelegate<HsbTransform>(OnColorOverrideChanged));
-		Config.MeshSettings.RemoveStateListener(new StateListenerDelegate<VFXMeshSettings>(OnMeshSettingsChanged));
-		Config.TrailSettings.RemoveStateListener(new StateListenerDelegate<VFXTrailSettings>(OnTrailSettingsChanged));
-		Config.TriggerSettings.RemoveStateListener(new StateListenerDelegate<SpawnTrigger.Settings>(OnTriggerSettingsChanged));
-		Config.MaterialSettings.RemoveStateListener(new StateListenerDelegate<TrailParticleMaterialManager.Settings>(OnMaterialSettingsChanged));
-		Config.SpawnSettings.RemoveStateListener(new StateListenerDelegate<VFXSpawnSettings>(OnSpawnSettingsChanged));
-		Config.PhysicsSettings.RemoveStateListener(new StateListenerDelegate<VFXPhysicsSettings>(OnPhysicsSettingsChanged));
-		base.ModuleGroup.GroupConfig.Tweaks.RemoveStateListener(new StateListenerDelegate<TweaksConfig>(OnTweaksChanged));
+		Config.ForceColorOverride.RemoveStateListener(OnForceColorOverrideChanged);
+		base.ModuleGroup.ColorController.HsbTransform.RemoveStateListener(OnColorTransformChanged);
+		_colorOverrideController.HsbTransform.RemoveStateListener(OnColorOverrideChanged);
+		Config.MeshSettings.RemoveStateListener(OnMeshSettingsChanged);
+		Config.TrailSettings.RemoveStateListener(OnTrailSettingsChanged);
+		Config.TriggerSettings.RemoveStateListener(OnTriggerSettingsChanged);
+		Config.MaterialSettings.RemoveStateListener(OnMaterialSettingsChanged);
+		Config.SpawnSettings.RemoveStateListener(OnSpawnSettingsChanged);
+		Config.PhysicsSettings.RemoveStateListener(OnPhysicsSettingsChanged);
+		base.ModuleGroup.GroupConfig.Tweaks.RemoveStateListener(OnTweaksChanged);
 		Saber.NoteWasCutEvent -= _spawnTrigger.StartBurst;
 	}
 

@@ -55,7 +55,7 @@ internal class SimpleTrailMaterialTab : AbstractSettingsList
 		_lengthMappingsUIGroup.Construct(this);
 		_widthMappingsUIGroup.Construct(this);
 		_settings = config.MaterialSettings;
-		_settings.AddStateListener(new StateListenerDelegate<SimpleTrailMaterialManager.Settings>(OnMaterialSettingsChanged), this);
+		_settings.AddStateListener(OnMaterialSettingsChanged, this);
 		// The flag is set before ReceiveValues, because ReceiveValues does nothing until the tab
 		// is constructed.
 		_constructed = true;
@@ -66,7 +66,7 @@ internal class SimpleTrailMaterialTab : AbstractSettingsList
 	{
 		base.DisposeUIGroup();
 		// Null-conditional because DisposeUIGroup can run on a tab that was never constructed.
-		_settings?.RemoveStateListener(new StateListenerDelegate<SimpleTrailMaterialManager.Settings>(OnMaterialSettingsChanged));
+		_settings?.RemoveStateListener(OnMaterialSettingsChanged);
 	}
 
 	private void OnMaterialSettingsChanged(SimpleTrailMaterialManager.Settings value, ObservableValueState state)

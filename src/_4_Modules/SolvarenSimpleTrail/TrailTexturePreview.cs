@@ -27,13 +27,13 @@ public class TrailTexturePreview : AbstractModulePreview
 	public void Construct(IObservableValue<SimpleTrailMaterialManager.Settings> settings)
 	{
 		_settings = settings;
-		_settings.AddStateListener(new StateListenerDelegate<SimpleTrailMaterialManager.Settings>(OnSettingsChanged), this);
+		_settings.AddStateListener(OnSettingsChanged, this);
 	}
 
 	protected override void OnDispose()
 	{
 		base.OnDispose();
-		_settings.RemoveStateListener(new StateListenerDelegate<SimpleTrailMaterialManager.Settings>(OnSettingsChanged));
+		_settings.RemoveStateListener(OnSettingsChanged);
 	}
 
 	private void OnSettingsChanged(SimpleTrailMaterialManager.Settings value, ObservableValueState state)
