@@ -38,14 +38,14 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 	{
 		// The instance is created before any listener is added, since listeners write to it right
 		// away.
-		_instance = Object.Instantiate<RibbonsPS>(BundleLoader.Objects.ribbonsPrefab, transform);
+		_instance = Object.Instantiate(BundleLoader.Objects.ribbonsPrefab, transform);
 		_spawnTrigger = _instance.SpawnTrigger;
 		// The override controller is added as a component here and is only enabled while
 		// ForceColorOverride is true.
 		_colorOverrideController = gameObject.AddComponent<ColorController>();
 		_colorOverrideController.Initialize(Saber.Type, Config.ColorOverride);
 		Config.ForceColorOverride.AddStateListener(OnForceColorOverrideChanged, this);
-		base.ModuleGroup.ColorController.HsbTransform.AddStateListener(OnColorTransformChanged, this);
+		ModuleGroup.ColorController.HsbTransform.AddStateListener(OnColorTransformChanged, this);
 		_colorOverrideController.HsbTransform.AddStateListener(OnColorOverrideChanged, this);
 		Config.MeshSettings.AddStateListener(OnMeshSettingsChanged, this);
 		Config.TrailSettings.AddStateListener(OnTrailSettingsChanged, this);
@@ -53,7 +53,7 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 		Config.MaterialSettings.AddStateListener(OnMaterialSettingsChanged, this);
 		Config.SpawnSettings.AddStateListener(OnSpawnSettingsChanged, this);
 		Config.PhysicsSettings.AddStateListener(OnPhysicsSettingsChanged, this);
-		base.ModuleGroup.GroupConfig.Tweaks.AddStateListener(OnTweaksChanged, this);
+		ModuleGroup.GroupConfig.Tweaks.AddStateListener(OnTweaksChanged, this);
 		// Each note cut starts a burst. It is unsubscribed in OnDispose so the saber doesn't keep
 		// the trigger alive.
 		Saber.NoteWasCutEvent += _spawnTrigger.StartBurst;
@@ -63,7 +63,7 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 	{
 		// Each listener added in OnInitialize is removed here.
 		Config.ForceColorOverride.RemoveStateListener(OnForceColorOverrideChanged);
-		base.ModuleGroup.ColorController.HsbTransform.RemoveStateListener(OnColorTransformChanged);
+		ModuleGroup.ColorController.HsbTransform.RemoveStateListener(OnColorTransformChanged);
 		_colorOverrideController.HsbTransform.RemoveStateListener(OnColorOverrideChanged);
 		Config.MeshSettings.RemoveStateListener(OnMeshSettingsChanged);
 		Config.TrailSettings.RemoveStateListener(OnTrailSettingsChanged);
@@ -71,7 +71,7 @@ internal class RibbonsVFXManager : AbstractModuleManager<RibbonsVFXConfig>
 		Config.MaterialSettings.RemoveStateListener(OnMaterialSettingsChanged);
 		Config.SpawnSettings.RemoveStateListener(OnSpawnSettingsChanged);
 		Config.PhysicsSettings.RemoveStateListener(OnPhysicsSettingsChanged);
-		base.ModuleGroup.GroupConfig.Tweaks.RemoveStateListener(OnTweaksChanged);
+		ModuleGroup.GroupConfig.Tweaks.RemoveStateListener(OnTweaksChanged);
 		Saber.NoteWasCutEvent -= _spawnTrigger.StartBurst;
 	}
 
