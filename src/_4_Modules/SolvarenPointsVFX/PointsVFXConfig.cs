@@ -16,8 +16,8 @@ namespace BelbeVo._4_Modules.SolvarenPointsVFX
         /// <summary>
         /// Must stay equal to PointsVFXModule.ModuleId, which repeats the same string.
         /// </summary>
-        public new const string Id = "ixlanix.points-vfx";
-        public override string ModuleId => PointsVFXConfig.Id;
+        public const string Id = "ixlanix.points-vfx";
+        public override string ModuleId => Id;
         public override int Version => 1;
         
         [JsonConverter(typeof(SlowObservableValue<PointParticleMaterialManager.Settings>.Converter))]
