@@ -5,7 +5,7 @@ namespace BelbeVo._4_Modules.SolvarenErrorModule
 {
     internal class ErrorModule : AbstractSaberModule<ErrorModuleConfig, ErrorModuleManager, ErrorModuleUIController, DummyGizmosManager>
     {
-        public override string ModuleId => "ixlanix.error";
+        public override string ModuleId => ErrorModuleConfig.Id;
         public override string Category => "Hidden";
         public override string Author => "Ixlanix";
         public override string DisplayName => "<color=#FF8888>Load Error";

@@ -13,9 +13,6 @@ namespace BelbeVo._4_Modules.SolvarenPointsVFX
     /// </summary>
     internal class PointsVFXConfig : AbstractVFXConfig
     {
-        /// <summary>
-        /// Must stay equal to PointsVFXModule.ModuleId, which repeats the same string.
-        /// </summary>
         public const string Id = "ixlanix.points-vfx";
         public override string ModuleId => Id;
         public override int Version => 1;

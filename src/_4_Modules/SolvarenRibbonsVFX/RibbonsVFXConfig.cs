@@ -14,9 +14,6 @@ namespace BelbeVo._4_Modules.SolvarenRibbonsVFX;
 /// </summary>
 internal class RibbonsVFXConfig : AbstractVFXConfig
 {
-	/// <summary>
-	/// Must match ModuleId here and in RibbonsVFXModule.
-	/// </summary>
 	public const string Id = "ixlanix.ribbons-vfx";
 
 	[JsonConverter(typeof(ObservableValue<VFXTrailSettings>.Converter))]
@@ -28,10 +25,7 @@ internal class RibbonsVFXConfig : AbstractVFXConfig
 	[JsonConverter(typeof(ObservableValue<SpawnTrigger.Settings>.Converter))]
 	public readonly ObservableValue<SpawnTrigger.Settings> TriggerSettings;
 
-	/// <summary>
-	/// Must equal Id.
-	/// </summary>
-	public override string ModuleId => "ixlanix.ribbons-vfx";
+	public override string ModuleId => Id;
 
 	public override int Version => 1;
 

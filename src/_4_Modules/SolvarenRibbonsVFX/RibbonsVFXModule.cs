@@ -5,10 +5,7 @@ namespace BelbeVo._4_Modules.SolvarenRibbonsVFX;
 /// </summary>
 internal class RibbonsVFXModule : AbstractSaberModule<RibbonsVFXConfig, RibbonsVFXManager, RibbonsVFXUIController, VFXGizmosManager>
 {
-	/// <summary>
-	/// Must equal RibbonsVFXConfig.Id.
-	/// </summary>
-	public override string ModuleId => "ixlanix.ribbons-vfx";
+	public override string ModuleId => RibbonsVFXConfig.Id;
 
 	public override string Category => "Effects";
 

@@ -11,10 +11,7 @@ namespace BelbeVo._4_Modules.SolvarenVanillaSaber
             return new VanillaSaberConfig();
         }
 
-        /// <summary>
-        /// Has to stay equal to VanillaSaberConfig.Id.
-        /// </summary>
-        public override string ModuleId => "ixlanix.vanilla-saber";
+        public override string ModuleId => VanillaSaberConfig.Id;
         public override string Category => "Sabers";
         public override string Author => "Ixlanix";
         public override string DisplayName => "Vanilla Saber";
