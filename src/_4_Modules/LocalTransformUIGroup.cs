@@ -52,8 +52,7 @@ namespace BelbeVo._4_Modules
         {
             // Any single field edit writes all three parts back, so position, rotation and scale
             // are always sent together.
-            var transformConfig = new LocalTransformConfig(_localPosition.Value, _localRotation.Value, _localScale.Value);
-            _localTransform.SetValue(transformConfig, this);
+            _localTransform.SetValue(new LocalTransformConfig(_localPosition.Value, _localRotation.Value, _localScale.Value), this);
         }
     }
 }

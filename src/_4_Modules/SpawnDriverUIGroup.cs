@@ -61,8 +61,7 @@ namespace BelbeVo._4_Modules
                 _valueType = value.valueType;
                 _resistanceRange.SetValue(new Vector2(value.increaseResistance, value.decreaseResistance), this);
                 _multiplierOverValue.SetValue(value.multiplierOverValue, this);
-                var valueRange = new Vector2(value.valueFrom, value.valueTo);
-                _valueRange.SetValue(valueRange, this);
+                _valueRange.SetValue(new Vector2(value.valueFrom, value.valueTo), this);
             }
         }
 
