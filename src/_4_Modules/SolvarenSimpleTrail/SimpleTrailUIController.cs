@@ -1,7 +1,6 @@
 using BelbeVo.Trails;
 using Newtonsoft.Json;
 using UnityEngine.UI;
-using BelbeVo._4_Modules.SolvarenSimpleTrail;
 using BelbeVo.Rendering;
 using BelbeVo.UI;
 using HMUI;

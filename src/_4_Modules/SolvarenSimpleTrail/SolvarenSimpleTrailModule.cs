@@ -2,7 +2,6 @@ using BelbeVo.PostProcessing;
 using BelbeVo.Rendering.Textures;
 using BelbeVo.Trails;
 using Newtonsoft.Json;
-using BelbeVo._4_Modules.SolvarenSimpleTrail;
 using BelbeVo.Rendering;
 using BelbeVo.UI;
 using UnityEngine;
