@@ -22,9 +22,9 @@ namespace BelbeVo.UI.Attributes
             GetInputContext(host, fieldInfo, out BoolInputContext context, out ISolvarenUIListener stateListener);
             host.RegisterStateListener(stateListener);
             
-            BoolField slider = SolvarenUIComponentV2.Instantiate<BoolField>(container.Root);
-            slider.ManualInit(container.Root);
-            slider.SetContext(context);
+            BoolField field = SolvarenUIComponentV2.Instantiate<BoolField>(container.Root);
+            field.ManualInit(container.Root);
+            field.SetContext(context);
         }
         
         private void GetInputContext(ISolvarenUIGroup host, FieldInfo fieldInfo, out BoolInputContext context, out ISolvarenUIListener stateListener)

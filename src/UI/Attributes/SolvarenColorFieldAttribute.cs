@@ -24,9 +24,9 @@ namespace BelbeVo.UI.Attributes
             GetInputContext(host, fieldInfo, out ColorInputContext context, out ISolvarenUIListener stateListener);
             host.RegisterStateListener(stateListener);
             
-            ColorField slider = SolvarenUIComponentV2.Instantiate<ColorField>(container.Root);
-            slider.ManualInit(container.Root);
-            slider.SetContext(context);
+            ColorField field = SolvarenUIComponentV2.Instantiate<ColorField>(container.Root);
+            field.ManualInit(container.Root);
+            field.SetContext(context);
         }
         
         private void GetInputContext(ISolvarenUIGroup host, FieldInfo fieldInfo, out ColorInputContext context, out ISolvarenUIListener stateListener)
