@@ -79,9 +79,9 @@ namespace BelbeVo.UI {
         public void ChangeSelectedPointValue(Color newValue) {
             // The point is copied out, changed and stored back because ControlPoint is assigned as
             // a value.
-            var temp = Gradient.controlPoints[SelectedPointIndex];
-            temp.value = newValue;
-            Gradient.controlPoints[SelectedPointIndex] = temp;
+            var point = Gradient.controlPoints[SelectedPointIndex];
+            point.value = newValue;
+            Gradient.controlPoints[SelectedPointIndex] = point;
         }
 
         public Color GetPointValue(int index) {
