@@ -120,9 +120,7 @@ namespace BelbeVo.UI {
         }
 
         public float GetPointDistance(int index, float time) {
-            var temp = Gradient.controlPoints[index];
-            
-            return Mathf.Abs(time - temp.time);
+            return Mathf.Abs(time - Gradient.controlPoints[index].time);
         }
      
         /// <summary>
