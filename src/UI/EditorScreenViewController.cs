@@ -82,7 +82,7 @@ namespace BelbeVo.UI
             // The image is fully transparent but still a raycast target, so pointer rays stop at
             // the window without anything being drawn.
             _background.raycastTarget = true;
-            _background.color = new Color(0f, 0f, 0f, 0f);
+            _background.color = Color.clear;
 
             _copyButton.HoverHint = "Copy Selected Module";
             _copyButton.SetIcon(BundleLoader.Textures.CopyIcon);
