@@ -42,7 +42,7 @@ namespace BelbeVo.UI
         private readonly Vector2InputContext _posRangeContext = new Vector2InputContext
         {
             Label = "Velocity Range",
-            MinValue = new Vector2(0, 0),
+            MinValue = Vector2.zero,
             XLabel = "From",
             YLabel = "To",
             Postfix = "<size=70%> m/s"
@@ -66,7 +66,7 @@ namespace BelbeVo.UI
         private readonly Vector2InputContext _rotRangeContext = new Vector2InputContext
         {
             Label = "Velocity Range",
-            MinValue = new Vector2(0, 0),
+            MinValue = Vector2.zero,
             XLabel = "From",
             YLabel = "To",
             Postfix = "<size=70%> deg/s"

@@ -35,8 +35,8 @@ namespace BelbeVo.UI
 			// updated viewport.
 			viewport.ForceUpdateRectTransforms();
 			RectTransform scrollbar = (RectTransform)scrollView.transform.GetChild(1);
-			scrollbar.offsetMin = new Vector2(0, 0);
-			scrollbar.offsetMax = new Vector2(0, 0);
+			scrollbar.offsetMin = Vector2.zero;
+			scrollbar.offsetMax = Vector2.zero;
 		}
 
 		public static void CreateFloatingScreen(ViewController viewController, Vector2 canvasSize, out FloatingScreen floatingScreen, out Canvas canvas, out FloatingScreenHandle handle)
