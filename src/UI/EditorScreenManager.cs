@@ -73,9 +73,7 @@ namespace BelbeVo.UI
             
             _canvasSettings = new CurvedCanvasSettingsHelper().GetCurvedCanvasSettings(_canvas);
 
-            var previewRoot = new GameObject("AboveEditorWindowPreviewRoot");
-            
-            PreviewRoot = previewRoot.transform;
+            PreviewRoot = new GameObject("AboveEditorWindowPreviewRoot").transform;
             PreviewRoot.SetParent(_floatingScreen.transform, false);
             // Placed 1.2 up and 1.4 forward, swung 45° about Y, then tilted 25° about X.
             _floatingScreen.transform.SetPositionAndRotation(Quaternion.Euler(0f, -45f, 0f) * new Vector3(0f, 1.2f, 1.4f),

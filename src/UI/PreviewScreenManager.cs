@@ -71,15 +71,13 @@ namespace BelbeVo.UI
             localScale.y = 1f / localScale.y;
             localScale.z = 1f / localScale.z;
 
-            GameObject previewBubbleRoot = new GameObject("SwingPreviewRoot");
-            PreviewBubbleRoot = previewBubbleRoot.transform;
+            PreviewBubbleRoot = new GameObject("SwingPreviewRoot").transform;
             PreviewBubbleRoot.SetParent(floatingScreenTransform, false);
             PreviewBubbleRoot.localScale = localScale;
             PreviewBubbleRoot.localPosition = new Vector3(0f, 70f, 0f);
             PreviewBubbleRoot.localRotation = Quaternion.Euler(0f, -90f, 45f);
             
-            GameObject simplePreviewRoot = new GameObject("AbovePreviewWindowPreviewRoot");
-            SimplePreviewRoot = simplePreviewRoot.transform;
+            SimplePreviewRoot = new GameObject("AbovePreviewWindowPreviewRoot").transform;
             SimplePreviewRoot.SetParent(floatingScreenTransform, false);
             SimplePreviewRoot.localScale = localScale;
             // The x offset is multiplied by the reciprocal scale; 0.7 scaling leaves -0.42 * 1.43
