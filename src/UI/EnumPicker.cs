@@ -78,11 +78,7 @@ namespace BelbeVo.UI {
             var cells = new List<CustomListTableData.CustomCellInfo>();
             
             for (int i = 0; i < Context.Values.Count; i++) {
-                CustomListTableData.CustomCellInfo cell = new(
-                    text: Context.GetEnumName(i)
-                );
-
-                cells.Add(cell);
+                cells.Add(new CustomListTableData.CustomCellInfo(text: Context.GetEnumName(i)));
             }
             
             _optionsList.data = cells;

@@ -80,8 +80,7 @@ public class SavePresetDialog : AbstractSolvarenDialog<object>
 
         foreach (var option in _options)
         {
-            var cell = new CustomListTableData.CustomCellInfo(option.DisplayName);
-            data.Add(cell);
+            data.Add(new CustomListTableData.CustomCellInfo(option.DisplayName));
         }
         
         _optionsList.data = data;
