@@ -179,12 +179,10 @@ namespace BelbeVo.UI
 		{
 			base.UpdateMaterialProperties(material);
 
-			// The additive mode sets the shader flag.
-			var additive = _blendingMode is BlendingMode.Add;
-
 			material.SetFloat(NormalizedValuePropertyId, _normalizedValue);
 			material.SetColor(ColorPropertyId, _color);
-			material.SetFloat(IsAdditivePropertyId, additive ? 1f : 0f);
+			// The additive mode sets the shader flag.
+			material.SetFloat(IsAdditivePropertyId, _blendingMode is BlendingMode.Add ? 1f : 0f);
 		}
 
 		private static readonly int ColorPropertyId = Shader.PropertyToID("_Color");
