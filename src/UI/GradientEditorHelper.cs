@@ -79,9 +79,9 @@ namespace BelbeVo.UI {
         public void ChangeSelectedPointValue(Color newValue) {
             // The point is copied out, changed and stored back because ControlPoint is assigned as
             // a value.
-            var temp = Gradient.controlPoints[SelectedPointIndex];
-            temp.value = newValue;
-            Gradient.controlPoints[SelectedPointIndex] = temp;
+            var point = Gradient.controlPoints[SelectedPointIndex];
+            point.value = newValue;
+            Gradient.controlPoints[SelectedPointIndex] = point;
         }
 
         public Color GetPointValue(int index) {
@@ -120,9 +120,7 @@ namespace BelbeVo.UI {
         }
 
         public float GetPointDistance(int index, float time) {
-            var temp = Gradient.controlPoints[index];
-            
-            return Mathf.Abs(time - temp.time);
+            return Mathf.Abs(time - Gradient.controlPoints[index].time);
         }
      
         /// <summary>
